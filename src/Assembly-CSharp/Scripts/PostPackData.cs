@@ -1,0 +1,7 @@
+public class PostPackData
+{
+		#region JSON serializable fields
+		public string actionId;
+		public string data;
+		#endregion
+}

@@ -1,0 +1,71 @@
+using UnityEngine;
+using UnityEngine.UI;
+using System.Collections;
+
+public class ExitGate : MonoBehaviour {
+	public Text title;
+	public Text saveNowMessage;
+	public Text saveMoreMessage;
+
+	public Transform panelTransform;
+
+	public GameObject particles;
+
+	private bool isExiting = false;
+
+	void Start () {
+		particles.SetActive (false);
+		title.text = App.text ("mission_exit_sign");
+		StartCoroutine ("watchForMass");
+	}
+
+	void OnTriggerEnter2D( Collider2D other ){
+		Player p=other.gameObject.GetComponent<Player>();
+		if(p==null || p.IsMaster()==false){
+			return;
+		}
+		StartCoroutine ("checkStaying");
+		isExiting = true;
+		particles.SetActive (true);
+	}
+
+	void OnTriggerExit2D( Collider2D other ){
+		Player p=other.gameObject.GetComponent<Player>();
+		if(p==null || p.IsMaster()==false){
+			return;
+		}
+		isExiting=false;
+		StopAllCoroutines();
+		particles.SetActive (false);
+	}
+	
+	private IEnumerator checkStaying(){
+		yield return new WaitForSeconds (2);
+		if (isExiting == true && SESSION.gameManager.player!=null) {
+			particles.SetActive (false);
+			Player p = SESSION.gameManager.player;
+			float emass=GameUtils.calcMassToExit (p.GetMaxMassOfClaster (false));
+			p.ExitMission(emass);
+			if(SESSION.sm.GetExtraMass()!=0){
+				SESSION.menuManager.GoToMenuByName("exitGameDialog", null);
+			}
+		}
+
+	}
+
+	private IEnumerator watchForMass(){
+		while(true){
+			if(SESSION.gameManager.player!=null){
+				float cm=SESSION.gameManager.player.GetMaxMassOfClaster(false);
+				float nn=GameUtils.calcMassToExit (cm);
+				float nx=GameUtils.calcNextMassToExit(cm);
+				saveMoreMessage.gameObject.SetActive(nn!=nx);
+				saveNowMessage.text=App.text("exit_you_save_now","mass",nn.ToString());
+				saveMoreMessage.text=App.text("exit_you_save_more","mass",nx.ToString());
+				float sc=Mathf.Clamp(Mathf.Log10(cm)/1.5f-1f,0.3f,2.5f);
+				transform.localScale=new Vector3(sc,sc,1);
+			}
+			yield return new WaitForSeconds(1);
+		}
+	}
+}

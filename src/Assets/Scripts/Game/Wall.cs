@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class Wall : MonoBehaviour {
+    void Start() {
+    }
+
+    void Update() {
+
+    }
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class PaymentData {
+    public int code;
+    public string message;
+
+}
