@@ -18,9 +18,3 @@ public class FolowingPoint : MonoBehaviour {
 	}
 }
 
-internal class GateInitParam{
-	public string name;
-	public float xLocation;
-	public float yLocation;
-	public float initRotation;
-}

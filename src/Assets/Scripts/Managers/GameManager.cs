@@ -498,14 +498,13 @@ public class GameManager : MonoBehaviour {
 			if (kvp.Key == "mass") {
 				float playerMass = SESSION.sm.GetExtraMass();
 				playerMass += kvp.Value;
-				SESSION.vi.UpdateMass(playerMass);
+				SESSION.vi.UpdateMass(kvp.Value);
 			} else if (kvp.Key == "acid") {
 				float playerAcied = SESSION.sm.GetAcid();
 				playerAcied += kvp.Value;
-				SESSION.vi.UpdateAcid(playerAcied);
+				SESSION.vi.UpdateAcid(kvp.Value);
 			} else if (kvp.Key == "star") {
 				SESSION.vi.UpdateStars(kvp.Value);
-				SESSION.sm.SetStars(SESSION.sm.GetStars() + kvp.Value);
 				Messenger<int>.Broadcast("playerEarnsStar", SESSION.sm.GetStars());
 			} else if (kvp.Key == "medal") {
 			}

@@ -1,0 +1,12 @@
+public enum connectionStatus
+{
+		Init,
+		Connecting,
+		Connected,
+		JoinedLobby,
+		InvitingFriends,
+		SelectingRoom,
+		SelectedRoom,
+		JoinedRoom,
+		Disconnected
+}

@@ -1,0 +1,7 @@
+public enum InsectType {
+	ameba,
+	greenMonster,
+	houseSpider,
+	mouseSpider,
+	steatodaSpider
+}

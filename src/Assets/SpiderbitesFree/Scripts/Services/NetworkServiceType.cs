@@ -1,0 +1,6 @@
+public enum NetworkServiceType
+{
+    Dummy,
+    Facebook,
+    Kongregate
+}

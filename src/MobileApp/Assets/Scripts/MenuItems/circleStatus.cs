@@ -1,0 +1,6 @@
+public enum circleStatus {
+    None,
+    inProgress,
+    Success,
+    Failed
+}

@@ -1,0 +1,117 @@
+// Stand-in for the game's backend ("backbone"): a loopback HTTP server that answers from a replies file.
+// Request (as BackboneService posts it, unencrypted): a JSON object {"actions":[{"actionId":"..","data":"<json string>"},..], ..ids}.
+// Also taken: a bare JSON array of those actions, or a form field (x-www-form-urlencoded) holding either.
+// Answer: one JSON object. For each action, the keys that the replies file gives for its actionId, else {actionId: {}}.
+// The replies file is named by SPIDERBITES_REPLIES: {"askForConfig": {"askForConfig": {"isBonusReady": true}, "loadPlayer": {..}}, ..};
+// it is read again for each request, so tests may change it.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading;
+
+public static class BackboneServer
+{
+	public static readonly List<string> Received = new List<string>(); // action ids, in arrival order (lock it to read)
+	public static readonly List<string> Bodies = new List<string>();   // request bodies, in arrival order
+	static HttpListener listener;
+
+	// Listens on http://127.0.0.1:port/ (a free port when 0); returns that base URL.
+	public static string Start(int port = 0)
+	{
+		Stop();
+		if (port == 0)
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+		}
+		string url = "http://127.0.0.1:" + port + "/";
+		HttpListener l = new HttpListener();
+		l.Prefixes.Add(url);
+		l.Start();
+		listener = l;
+		new Thread(() => Serve(l)) { IsBackground = true, Name = "backbone" }.Start();
+		return url;
+	}
+
+	public static void Stop()
+	{
+		if (listener != null) listener.Close();
+		listener = null;
+	}
+
+	static void Serve(HttpListener l)
+	{
+		while (true)
+		{
+			HttpListenerContext c;
+			try { c = l.GetContext(); }
+			catch (Exception) { return; } // closed
+			try
+			{
+				string body;
+				using (StreamReader r = new StreamReader(c.Request.InputStream, Encoding.UTF8)) body = r.ReadToEnd();
+				byte[] answer = Encoding.UTF8.GetBytes(Answer(body));
+				c.Response.ContentType = "application/json";
+				c.Response.AddHeader("Access-Control-Allow-Origin", "*");
+				c.Response.OutputStream.Write(answer, 0, answer.Length);
+			}
+			catch (Exception e)
+			{
+				Console.Error.WriteLine("backbone stand-in: " + e.Message);
+				c.Response.StatusCode = 500;
+			}
+			c.Response.Close();
+		}
+	}
+
+	public static string Answer(string body)
+	{
+		JsonObject replies = null;
+		string file = Environment.GetEnvironmentVariable("SPIDERBITES_REPLIES");
+		if (!string.IsNullOrEmpty(file) && File.Exists(file)) replies = JsonNode.Parse(File.ReadAllText(file)) as JsonObject;
+		JsonObject answer = new JsonObject();
+		List<string> ids = ActionIds(body);
+		lock (Received)
+		{
+			Bodies.Add(body);
+			Received.AddRange(ids);
+		}
+		foreach (string id in ids)
+		{
+			JsonObject keys = replies == null ? null : replies[id] as JsonObject;
+			if (keys == null) answer[id] = new JsonObject();
+			else foreach (KeyValuePair<string, JsonNode> kv in keys) answer[kv.Key] = kv.Value == null ? null : kv.Value.DeepClone();
+		}
+		return answer.ToJsonString();
+	}
+
+	static List<string> ActionIds(string body)
+	{
+		JsonNode request = Parse(body);
+		if (request == null)
+			foreach (string field in body.Split('&'))
+			{
+				request = Parse(WebUtility.UrlDecode(field.Substring(field.IndexOf('=') + 1)));
+				if (request is JsonArray || (request is JsonObject && request["actions"] != null)) break;
+			}
+		JsonArray actions = request as JsonArray ?? (request is JsonObject ? request["actions"] as JsonArray : null);
+		List<string> ids = new List<string>();
+		if (actions != null)
+			foreach (JsonNode a in actions)
+				if (a is JsonObject && a["actionId"] != null) ids.Add(a["actionId"].GetValue<string>());
+		return ids;
+	}
+
+	static JsonNode Parse(string text)
+	{
+		try { return JsonNode.Parse(text); }
+		catch (JsonException) { return null; }
+	}
+}
