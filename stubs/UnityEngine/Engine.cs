@@ -380,7 +380,7 @@ namespace UnityEngine
 		// copies are built as assets (no messages) until complete
 		static GameObject CopyTree(GameObject src, Dictionary<Object, Object> map, List<KeyValuePair<Component, Component>> pairs)
 		{
-			var g = new GameObject(src.name) { asset = true, selfActive = src.selfActive, tag = src.tag };
+			var g = new GameObject(src.name) { asset = true, selfActive = src.selfActive, tag = src.tag, layer = src.layer };
 			var s = (RectTransform)src.transform;
 			var d = (RectTransform)g.transform;
 			d.lpos = s.lpos; d.lscale = s.lscale; d.leuler = s.leuler; d.sizeDelta = s.sizeDelta;

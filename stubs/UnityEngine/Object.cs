@@ -66,6 +66,7 @@ namespace UnityEngine
 		internal readonly List<Component> comps = new List<Component>();
 		internal bool selfActive = true, asset, keep;
 		public string tag = "Untagged";
+		public int layer;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name)

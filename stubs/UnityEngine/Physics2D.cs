@@ -19,6 +19,18 @@ namespace UnityEngine
 		internal override float R { get { Vector3 s = transform.lossyScale; return radius * Math.Max(Math.Abs(s.x), Math.Abs(s.y)); } }
 	}
 
+	// the project's layer collision matrix: pairs of layers whose colliders never meet
+	public static class Physics2D
+	{
+		internal static readonly HashSet<int> ignored = new HashSet<int>();
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		{
+			int key = Math.Min(layer1, layer2) * 32 + Math.Max(layer1, layer2);
+			if (ignore) ignored.Add(key); else ignored.Remove(key);
+		}
+		internal static bool Ignored(int a, int b) => ignored.Count > 0 && ignored.Contains(Math.Min(a, b) * 32 + Math.Max(a, b));
+	}
+
 	public sealed class Rigidbody2D : Component
 	{
 		public Vector2 velocity;
@@ -59,7 +71,7 @@ namespace UnityEngine
 				{
 					int j = order[oj];
 					Collider2D a = cols[i], b = cols[j];
-					if ((!a.isTrigger && !b.isTrigger) || a.go == b.go || (ctr[i] - ctr[j]).sqrMagnitude >= (rad[i] + rad[j]) * (rad[i] + rad[j])) continue;
+					if ((!a.isTrigger && !b.isTrigger) || a.go == b.go || Physics2D.Ignored(a.go.layer, b.go.layer) || (ctr[i] - ctr[j]).sqrMagnitude >= (rad[i] + rad[j]) * (rad[i] + rad[j])) continue;
 					if (a.id > b.id) { a = cols[j]; b = cols[i]; }
 					found[((long)a.id << 32) | (uint)b.id] = new KeyValuePair<Collider2D, Collider2D>(a, b);
 				}

@@ -57,9 +57,9 @@ public class AmoebaWarSettings : ScriptableObject {
 	public float minSplittableAmebaWeight = 30f;
 	public float minAmebaMassToInjectAcid = 20f;
 	public float minGiftingAmebaWeight = 20f;
-	public float moveInertiaFactor = 0.1f;
+	public float moveInertiaFactor = 5f; // the steering change per frame at 50 fps (full speed, |direction| 100, in 0.4 s)
 	public AnimationCurve amebaSizeCurve = new AnimationCurve(new Keyframe(1f, 1f), new Keyframe(10f, 10f), new Keyframe(100f, 33f), new Keyframe(1000f, 125f), new Keyframe(10000f, 500f));
-	public AnimationCurve speedCurve = new AnimationCurve(new Keyframe(0f, 4f), new Keyframe(100f, 5f), new Keyframe(1000f, 8f), new Keyframe(10000f, 15f));
+	public AnimationCurve speedCurve = new AnimationCurve(new Keyframe(0f, 500f), new Keyframe(100f, 700f), new Keyframe(1000f, 1200f), new Keyframe(10000f, 2500f)); // a divisor: a step is 50 * direction (|direction| ~100) / speed per second
 	public AnimationCurve wallForceCurve = new AnimationCurve(new Keyframe(0f, 5f), new Keyframe(10000f, 1f));
 	public AnimationCurve zoomCurve = new AnimationCurve(new Keyframe(10f, 10f), new Keyframe(100f, 18f), new Keyframe(1000f, 40f), new Keyframe(10000f, 100f));
 	public AnimationCurve botRadarSize = new AnimationCurve(new Keyframe(0.5f, 10f), new Keyframe(5f, 30f), new Keyframe(20f, 60f));

@@ -29,7 +29,7 @@ public class SupremeAmeba : Ameba {
 		public float giftDoze = 10f;
 		public float giftForce = 150f;
 		public float acidContainerDoze = 20f;
-		public float mergeDelay = 15f;
+		public float mergeDelay = 8f;
 		public int maxClusterParts = 16;
 
 		private int likes = 0;
