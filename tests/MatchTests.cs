@@ -1,36 +1,118 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
+// Mass match and long run (issue 8). The match clock is the wall clock (MatchProfile), so matches here last 3 s.
 public class MatchTests {
-	readonly ITestOutputHelper o;
-	public MatchTests(ITestOutputHelper o) { this.o = o; }
+	// a new user (or one past the bootcamp: online): alias, game kind, Start, the dialogs, the spider
+	static Player Play(string kind, int seconds = 3, bool online = false) {
+		Game.Boot();
+		if (online) {
+			SESSION.sm.SetCurrentMission(MissionType.amebas1);
+			Game.Boot(true);
+		}
+		App.param.massMatchDuration = seconds;
+		Game.Do("toggle GameKindSelect/" + kind + " on", "click GameKindSelect/Next");
+		return Start();
+	}
+
+	static Player Start() {
+		Assert.True(Game.RunUntil(() => Game.ShownMenus().Contains("MainMenu") && SESSION.photonManager.Status == connectionStatus.JoinedRoom, 5));
+		Game.Do("type MainMenu/Alias Tester", "click MainMenu/Start");
+		Assert.True(Game.RunUntil(() => {
+			foreach (string m in Game.ShownMenus()) if (m == "MissionDialog" || m == "HelpDialog") Game.Do("click " + m + "/Next");
+			return SESSION.gameManager.player != null;
+		}));
+		App.param.largerFactor = 1000; // no insect eats another unless a test makes it
+		return SESSION.gameManager.player;
+	}
+
+	// the eater eats a bot of the other team with that mass
+	static void Eat(Item eater, float mass) {
+		BotManager v = null;
+		foreach (BotManager b in UnityEngine.Object.FindObjectsOfType<BotManager>()) if (b != eater) v = b;
+		v.SetTeamId(1 - eater.GetTeamId());
+		v.SetMass(mass);
+		App.param.largerFactor = 1.25f;
+		v.transform.position = eater.transform.position;
+		Assert.True(Game.RunUntil(() => v == null, 2));
+		App.param.largerFactor = 1000;
+	}
+
+	static int Team(int t) { return (int)SESSION.matchManager.getMatchData()["t" + t]; }
+
+	static void RunToAwards() {
+		Assert.True(Game.RunUntil(() => SESSION.matchManager.isMatchOver, 300));
+		Assert.True(Game.RunUntil(() => Game.Look("MatchOverPanel/PlayAgain").Contains("Play again"), 10));
+	}
+
+	static void Send(string alias, int team, int score) {
+		UnityEngine.Object.FindObjectOfType<MatchProfile>().sendResultRecord(new Dictionary<string, object> {
+			{"isPlayer", false}, {"network", NetworkServiceType.Dummy}, {"addMe", false}, {"uid", "0"}, {"tid", "0"},
+			{"teamId", team}, {"alias", alias}, {"score", score}});
+	}
 
 	[Fact]
-	public void Scratch() {
-		Game.Boot();
-		App.param.massMatchDuration = 6;
-		Game.Do("toggle GameKindSelect/massMatch on", "click GameKindSelect/Next");
-		Game.Run(1);
-		Game.Do("click MainMenu/Start");
+	public void MassMatchFromJoinToAwards() {
+		Player p = Play("massMatch");
+		Assert.Equal(0, p.GetTeamId());
+		Assert.True(Game.RunUntil(() => SESSION.gameManager.CountBotsByTeam(0) > 0 && SESSION.gameManager.CountBotsByTeam(1) > 0
+			&& Game.Look("ScorePanel").Contains("counterDown"), 5));
+		Assert.Matches("\"0:0[0-3]\"", Game.Look("ScorePanel/counterDown"));
+		Eat(p, 3);
+		Assert.Equal(3, Team(0));
+		Assert.Contains("\"3\"", Game.Look("ScorePanel/team0Score"));
+		float half = App.param.massMatchWorldWidth / 2;
+		Assert.True(Game.RunUntil(() => World.maxX < half, 5));
+
+		float storeMass = SESSION.sm.GetExtraMass(), storeAcid = SESSION.sm.GetAcid();
+		int stars = SESSION.sm.GetStars();
+		Assert.True(Game.RunUntil(() => SESSION.matchManager.isMatchOver, 300));
+		// two rows of one bot merge; the player (3) beats itself, Widow (1+1) and Silky (1): 3 of 4 rows
+		Send("Widow", 0, 1); Send("Widow", 0, 1); Send("Silky", 0, 1); Send("Bugsy", 0, 50); Send("Nibbles", 1, 7);
+		RunToAwards();
+		Assert.Equal(half * App.param.finalWorldSqueeze / 100, World.maxX, 1);
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<SupremeAmeba>());
+		string over = Game.Look("MatchOverPanel");
+		Assert.Contains("team0Won", over);
+		Assert.Contains("team1Lost", over);
+		Assert.DoesNotContain("team1Won", over);
+		Assert.Equal(4, Game.Look("MatchOverPanel/board0").Split("RecordPlate").Length - 1);
+		Assert.Matches("\"Bugsy\"\\s+score[^\n]*\"50\"[^$]*\"Tester\"\\s+score[^\n]*\"3\"[^$]*\"Widow\"\\s+score[^\n]*\"2\"[^$]*\"Silky\"", over);
+		Assert.Matches("\"Nibbles\"\\s+score[^\n]*\"7\"", Game.Look("MatchOverPanel/board1"));
+		int win = App.param.massMatchMassForWinnerFactor, acid = App.param.massMatchAcidForWinnerFactor;
+		Assert.Contains("team0MassAward (0, 0) scale (1, 1) \"+" + 4 * win + " mass\"", over);
+		Assert.Contains("team0AcidAward (0, 0) scale (1, 1) \"+" + 2 * acid + " acid +1 star\"", over);
+		Assert.Contains("team1MassAward (0, 0) scale (1, 1) \"+" + App.param.massMatchMassForLoserFactor + " mass\"", over);
+		Assert.Contains("personalMass (0, 0) scale (1, 1) \"+" + 3 * win + " mass\"", over);
+		Assert.Contains("personalAcid (0, 0) scale (1, 1) \"+" + acid + " acid +1 star\"", over);
+		Assert.Equal(storeMass + 3 * win, SESSION.sm.GetExtraMass());
+		Assert.Equal(storeAcid + acid, SESSION.sm.GetAcid());
+		Assert.Equal(stars + 1, SESSION.sm.GetStars());
+		Assert.Contains("Press the heart to like a player", Game.Look("MatchOverPanel/Chat"));
+
+		// chat: typed text and Return
+		Game.Do("gui hello all");
+		Game.Run(0.1f);
+		Game.Do("key Return");
+		Game.Run(0.1f);
+		Assert.Contains("\"Tester: hello all\"", Game.Look("MatchOverPanel/Chat"));
+		// likes: another client likes the player; the player likes three rows, then the buttons hide
+		int likes = SESSION.sm.GetLikes();
+		UnityEngine.Object.FindObjectOfType<MatchOverPanelManager>().GetComponent<PhotonView>().RPC("receiveLike", PhotonTargets.All, SESSION.sm.GetTempId());
+		Assert.Equal(likes + 1, SESSION.sm.GetLikes());
+		Game.Do("click MatchOverPanel/board1/leaderboard1/RecordPlate(Clone)/likeButton");
+		Assert.Contains("\"Tester likes Nibbles\"", Game.Look("MatchOverPanel/Chat"));
+		foreach (MatchResultRecordPlate r in GameObject.Find("leaderboard0").GetComponentsInChildren<MatchResultRecordPlate>())
+			if (r.likeButton.gameObject.activeSelf) r.likeButton.onClick.Invoke();
+		Assert.DoesNotContain("likeButton", Game.Look("MatchOverPanel"));
+
+		// play again with "select game" on and no ad to show
+		Environment.SetEnvironmentVariable("SPIDERBITES_ADS_NOFILL", "1");
+		Game.Do("toggle MatchOverPanel/selectGameKind on", "click MatchOverPanel/PlayAgain");
 		Game.Run(0.5f);
-		o.WriteLine(string.Join(",", Game.ShownMenus()));
-		Game.Do("click MissionDialog/Next");
-		Game.Run(0.5f);
-		o.WriteLine(string.Join(",", Game.ShownMenus()));
-		Game.Do("click HelpDialog/Next");
-		Assert.True(Game.RunUntil(() => SESSION.gameManager.player != null, 3));
-		o.WriteLine("team " + SESSION.gameManager.player.GetTeamId());
-		App.param.massMatchDuration = 180;
-		for (int i = 0; i < 8; i++) { Game.Run(15); o.WriteLine(Game.Look("ScorePanel") + " player " + (SESSION.gameManager.player != null) + " bots " + World.BotsTotal + " maxX " + World.maxX); }
-		DateTime t0 = DateTime.Now;
-		Game.RunUntil(() => SESSION.matchManager.isMatchOver, 200);
-		o.WriteLine("over " + SESSION.matchManager.isMatchOver + " after " + (DateTime.Now - t0));
-		Game.Run(8);
-		o.WriteLine(Game.Look());
-		o.WriteLine(Game.Look("MatchOverPanel"));
+		Assert.Contains("GameKindSelect", Game.ShownMenus());
+		Assert.Contains("not shown", Game.Look("MatchOverPanel"));
 	}
 }

@@ -71,16 +71,7 @@ public class Room : RoomInfo {
 		}
 	}
 
-	public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false) {
-		if (expectedValues != null) {
-			RoomInfo expected = new RoomInfo(name, 0);
-			expected.Merge(expectedValues);
-			foreach (KeyValuePair<object, object> kv in expected.customProperties) {
-				if (!Equals(customProperties[kv.Key], kv.Value)) {
-					return;
-				}
-			}
-		}
+	public void SetCustomProperties(Hashtable propertiesToSet) {
 		Merge(propertiesToSet);
 	}
 
@@ -124,6 +115,8 @@ public static class LocalRoomServer {
 public static class PhotonNetwork {
 	public static NetworkingPeer networkingPeer = new NetworkingPeer();
 	public static PhotonLogLevel logLevel = PhotonLogLevel.ErrorsOnly;
+	// A server answer (connected, joined the lobby, joined a room) arrives this many frames after the request.
+	const int AnswerFrames = 20;
 
 	static ClientState state = ClientState.PeerCreated;
 	static bool offline;
@@ -150,7 +143,6 @@ public static class PhotonNetwork {
 	public static bool connected {
 		get { return offline || state == ClientState.ConnectedToMaster || state == ClientState.JoinedLobby || state == ClientState.Joining || state == ClientState.Joined; }
 	}
-	public static bool insideLobby { get { return !offline && state == ClientState.JoinedLobby; } }
 	public static bool inRoom { get { return current != null; } }
 	public static Room room { get { return current; } }
 	public static PhotonPlayer player { get { return local; } }
@@ -173,7 +165,7 @@ public static class PhotonNetwork {
 		}
 	}
 
-	// Connecting, the lobby and its room list each arrive on a later frame.
+	// Connecting and the lobby each take a server answer; the lobby's room list follows on the next frame.
 	public static bool ConnectUsingSettings(string gameVersion) {
 		if (offline) {
 			Debug.LogWarning("ConnectUsingSettings() disabled the offline mode. No longer offline.");
@@ -190,7 +182,7 @@ public static class PhotonNetwork {
 			Later(() => {
 				state = ClientState.JoinedLobby;
 				Send("OnJoinedLobby");
-				Later(() => Send("OnReceivedRoomListUpdate"));
+				Later(() => Send("OnReceivedRoomListUpdate"), 1);
 			});
 		});
 		return true;
@@ -235,7 +227,7 @@ public static class PhotonNetwork {
 		return Join(roomName, roomOptions);
 	}
 
-	// Offline, the room is made and joined at once (OnJoinedRoom during the call); online on the next frame.
+	// Offline, the room is made and joined at once (OnJoinedRoom during the call); online with the server's answer.
 	static bool Join(string roomName, RoomOptions options) {
 		if (offline) {
 			if (current != null) {
@@ -289,7 +281,7 @@ public static class PhotonNetwork {
 	}
 
 	public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group, object[] data = null) {
-		return Spawn(prefabName, position, rotation, local.ID, data);
+		return Spawn(prefabName, position, rotation, local.ID);
 	}
 
 	public static GameObject InstantiateSceneObject(string prefabName, Vector3 position, Quaternion rotation, int group, object[] data) {
@@ -297,10 +289,10 @@ public static class PhotonNetwork {
 			Debug.LogError("Failed to InstantiateSceneObject prefab: " + prefabName + ". Client is not the MasterClient in this room.");
 			return null;
 		}
-		return Spawn(prefabName, position, rotation, 0, data);
+		return Spawn(prefabName, position, rotation, 0);
 	}
 
-	static GameObject Spawn(string prefabName, Vector3 position, Quaternion rotation, int ownerId, object[] data) {
+	static GameObject Spawn(string prefabName, Vector3 position, Quaternion rotation, int ownerId) {
 		if (current == null) {
 			Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room.");
 			return null;
@@ -317,7 +309,6 @@ public static class PhotonNetwork {
 		}
 		view.viewID = ++lastViewId;
 		view.ownerId = ownerId;
-		view.instantiationData = data;
 		spawned.Add(go);
 		return go;
 	}
@@ -331,13 +322,19 @@ public static class PhotonNetwork {
 		UnityEngine.Object.Destroy(targetView.gameObject);
 	}
 
-	internal static void Later(Action action) {
+	// The round trip of a server answer, in milliseconds.
+	public static int GetPing() {
+		return AnswerFrames * 20;
+	}
+
+	// Runs the action when the server's answer arrives, unless a disconnect came first.
+	static void Later(Action action, int frames = AnswerFrames) {
 		int e = epoch;
 		Engine.Schedule(() => {
 			if (e == epoch) {
 				action();
 			}
-		});
+		}, frames);
 	}
 
 	static void Send(string message) {

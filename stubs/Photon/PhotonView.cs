@@ -14,17 +14,9 @@ namespace Photon {
 [AttributeUsage(AttributeTargets.Method)]
 public class PunRPC : Attribute {}
 
-public enum PhotonTargets { All = 0, Others = 1, MasterClient = 2, AllBuffered = 3, OthersBuffered = 4, AllViaServer = 5, AllBufferedViaServer = 6 }
+public enum PhotonTargets { All = 0, Others = 1, MasterClient = 2 }
 
-public struct PhotonMessageInfo {
-	public readonly PhotonPlayer sender;
-	public readonly PhotonView photonView;
-
-	public PhotonMessageInfo(PhotonPlayer sender, PhotonView photonView) {
-		this.sender = sender;
-		this.photonView = photonView;
-	}
-}
+public struct PhotonMessageInfo {}
 
 public class PhotonStream {
 	readonly List<object> data = new List<object>();
@@ -53,7 +45,6 @@ public static class Extensions {
 
 public class PhotonView : Photon.MonoBehaviour {
 	public int ownerId;
-	public object[] instantiationData;
 	public int viewID { get; set; }
 
 	// Owned by this client, or a scene object (owner 0) while this client is the master.
@@ -61,20 +52,16 @@ public class PhotonView : Photon.MonoBehaviour {
 		get { return ownerId == PhotonNetwork.player.ID || (ownerId == 0 && PhotonNetwork.isMasterClient); }
 	}
 
-	// There is no other client: Others reach no one; All and MasterClient run here at once (ViaServer: next frame).
+	// There is no other client: Others reach no one; All and MasterClient run here at once.
 	public void RPC(string methodName, PhotonTargets target, params object[] parameters) {
 		if (!PhotonNetwork.inRoom) {
 			Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + methodName + "\" gets executed locally only, if at all.");
 			return;
 		}
-		if (target == PhotonTargets.Others || target == PhotonTargets.OthersBuffered) {
+		if (target == PhotonTargets.Others) {
 			return;
 		}
-		if (target == PhotonTargets.AllViaServer || target == PhotonTargets.AllBufferedViaServer) {
-			PhotonNetwork.Later(() => Execute(methodName, parameters));
-		} else {
-			Execute(methodName, parameters);
-		}
+		Execute(methodName, parameters);
 	}
 
 	public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters) {
@@ -97,11 +84,10 @@ public class PhotonView : Photon.MonoBehaviour {
 		bool found = false;
 		foreach (UnityEngine.MonoBehaviour component in GetComponents<UnityEngine.MonoBehaviour>()) {
 			foreach (MethodInfo method in component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
-				object[] call = method.Name == methodName && method.IsDefined(typeof(PunRPC), true) ? Fit(method.GetParameters(), args) : null;
-				if (call != null) {
+				if (method.Name == methodName && method.IsDefined(typeof(PunRPC), true) && Fits(method.GetParameters(), args)) {
 					found = true;
 					try {
-						method.Invoke(component, call);
+						method.Invoke(component, args);
 					} catch (TargetInvocationException e) {
 						ExceptionDispatchInfo.Capture(e.InnerException).Throw();
 					}
@@ -114,22 +100,16 @@ public class PhotonView : Photon.MonoBehaviour {
 		}
 	}
 
-	object[] Fit(ParameterInfo[] ps, object[] args) {
-		bool withInfo = ps.Length == args.Length + 1 && ps[ps.Length - 1].ParameterType == typeof(PhotonMessageInfo);
-		if (ps.Length != args.Length && !withInfo) {
-			return null;
+	static bool Fits(ParameterInfo[] ps, object[] args) {
+		if (ps.Length != args.Length) {
+			return false;
 		}
-		object[] call = new object[ps.Length];
 		for (int i = 0; i < args.Length; i++) {
 			Type t = ps[i].ParameterType;
 			if (args[i] == null ? t.IsValueType : !t.IsInstanceOfType(args[i])) {
-				return null;
+				return false;
 			}
-			call[i] = args[i];
 		}
-		if (withInfo) {
-			call[args.Length] = new PhotonMessageInfo(PhotonNetwork.player, this);
-		}
-		return call;
+		return true;
 	}
 }

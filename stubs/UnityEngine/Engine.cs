@@ -56,7 +56,7 @@ namespace UnityEngine
 			objects.Clear(); behaviours.Clear(); colliders.Clear(); bodies.Clear(); renderers.Clear(); cameras.Clear();
 			coroutines.Clear(); scheduled.Clear(); timedDestroys.Clear(); pendingDestroys.Clear(); contacts.Clear();
 			pendingLevel = null; frame = 0; now = 0; Time.timeScale = 1;
-			Input.Reset(); Screen.Reset(); Resources.Clear(); PlayerPrefs.Unload(); GUI.Reset(); Application.Reset(); ConsoleHost.Reset();
+			Screen.Reset(); Input.Reset(); Resources.Clear(); PlayerPrefs.Unload(); GUI.Reset(); Application.Reset(); ConsoleHost.Reset();
 			Random.InitState(Random.DefaultSeed);
 		}
 

@@ -18,6 +18,7 @@ namespace UnityEngine
 	{
 		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		static readonly List<KeyCode> pressNext = new List<KeyCode>(), releaseNext = new List<KeyCode>();
+		static Input() { Reset(); }
 		static float wheel, wheelNext;
 		internal static readonly List<KeyCode> downOrder = new List<KeyCode>();
 		public static Vector3 mousePosition { get; internal set; }
@@ -42,7 +43,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			held.Clear(); down.Clear(); up.Clear(); pressNext.Clear(); releaseNext.Clear(); downOrder.Clear();
-			wheel = wheelNext = 0; mousePosition = Vector3.zero;
+			wheel = wheelNext = 0; mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0); // the pointer rests mid-window
 		}
 	}
 }

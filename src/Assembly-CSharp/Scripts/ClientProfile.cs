@@ -1,8 +1,8 @@
 using UnityEngine;
 
 // One per client in the room (prefab "client profile"), kept under the PhotonManager.
-// The owner measures itself every second and tells the other clients; PhotonManager picks the reporting host
-// and the food/bot share from these and keeps the player's mass/acid from it for a reconnect.
+// The owner measures its fps and ping every second; PhotonManager picks the reporting host and the food/bot
+// share from these and keeps the player's mass/acid from it for a reconnect.
 public class ClientProfile : MonoBehaviour
 {
 		public int clientId;
@@ -17,11 +17,10 @@ public class ClientProfile : MonoBehaviour
 		PhotonView view;
 		int frames;
 		float elapsed;
-		float pingSentAt;
 
 		void Awake ()
 		{
-				// until measured (the owner's RPC brings the real values to the other clients)
+				// until measured
 				fps = 1f;
 				ping = 1f;
 				isserv = SESSION.isServerApp;
@@ -65,39 +64,8 @@ public class ClientProfile : MonoBehaviour
 						frames = 0;
 						elapsed = 0f;
 						ticks++;
-						pingSentAt = Time.time;
-						view.RPC ("pingRPC", PhotonNetwork.masterClient, PhotonNetwork.player.ID);
-						view.RPC ("profileRPC", PhotonTargets.Others, fps, ping, ticks, isserv, hok, playerMass, playerAcid);
+						ping = PhotonNetwork.GetPing ();
 				}
-		}
-
-		[PunRPC]
-		void profileRPC (float fps, float ping, int ticks, bool isserv, bool hok, float playerMass, float playerAcid)
-		{
-				this.fps = fps;
-				this.ping = ping;
-				this.ticks = ticks;
-				this.isserv = isserv;
-				this.hok = hok;
-				this.playerMass = playerMass;
-				this.playerAcid = playerAcid;
-		}
-
-		// round trip to the master client measures the ping
-		[PunRPC]
-		void pingRPC (int senderId)
-		{
-				foreach (PhotonPlayer p in PhotonNetwork.playerList) {
-						if (p.ID == senderId) {
-								view.RPC ("pongRPC", p);
-						}
-				}
-		}
-
-		[PunRPC]
-		void pongRPC ()
-		{
-				ping = Mathf.Max (1f, (Time.time - pingSentAt) * 1000f);
 		}
 
 		void onPlayerMassChanged (int mass)

@@ -164,6 +164,10 @@ public class PhotonManager : Photon.MonoBehaviour {
 						commPanelManager.Hide ();
 						SESSION.menuManager.HideMenu ();
 						SESSION.gameManager.ShowMainMenu ();
+						while (Status != connectionStatus.Disconnected) {
+								yield return null;
+						}
+						StartCoroutine ("connecting"); // the next offline room once the hold is released
 						yield break;
 				} else {
 						PhotonNetwork.offlineMode = false;

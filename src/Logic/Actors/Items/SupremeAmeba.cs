@@ -27,7 +27,7 @@ public class SupremeAmeba : Ameba {
 
 		public float acidDoze = 10f;
 		public float giftDoze = 10f;
-		public float giftForce = 150f;
+		public float giftForce = 40f;
 		public float acidContainerDoze = 20f;
 		public float mergeDelay = 8f;
 		public int maxClusterParts = 16;
@@ -316,6 +316,7 @@ public class SupremeAmeba : Ameba {
 			}
 			children.Remove (heir);
 			heir.HostAmeba = null;
+			heir.currentDirection = currentDirection; // it was following this host
 			heir.children = children;
 			foreach (SupremeAmeba c in heir.children) {
 				c.HostAmeba = heir;
@@ -353,7 +354,7 @@ public class SupremeAmeba : Ameba {
 			while (_acidAmount > 0) {
 				float amount = Mathf.Clamp (_acidAmount, 0, acidContainerDoze);
 				_acidAmount -= amount;
-				Vector2 force = new Vector2 (Random.Range (-100f, 100f), Random.Range (-100f, 100f));
+				Vector2 force = new Vector2 (Random.Range (-30f, 30f), Random.Range (-30f, 30f));
 				SESSION.gameManager.InjectAcidContainer (transformObject.position, amount, force);
 			}
 		}

@@ -6,10 +6,8 @@ public class CircleStatusManager : MonoBehaviour {
 
     public Text Label;
     public Image circle;
-    public circleStatus status;
 
     public void SetStatus(circleStatus status) {
-        this.status = status;
         if (circle == null) {
             return;
         }
