@@ -5,14 +5,11 @@ using Xunit;
 
 // Mass match and long run (issue 8). The match clock is the wall clock (MatchProfile), so matches here last 3 s.
 public class MatchTests {
-	// a new user (or one past the bootcamp: online): alias, game kind, Start, the dialogs, the spider
-	static Player Play(string kind, int seconds = 3, bool online = false) {
+	// a new user: game kind, alias, Start, the dialogs, the spider
+	static Player Play(string kind) {
 		Game.Boot();
-		if (online) {
-			SESSION.sm.SetCurrentMission(MissionType.amebas1);
-			Game.Boot(true);
-		}
-		App.param.massMatchDuration = seconds;
+		App.param.massMatchDuration = 3;
+		App.param.largerFactor = 1000; // no insect eats another unless a test makes it
 		Game.Do("toggle GameKindSelect/" + kind + " on", "click GameKindSelect/Next");
 		return Start();
 	}
@@ -24,7 +21,6 @@ public class MatchTests {
 			foreach (string m in Game.ShownMenus()) if (m == "MissionDialog" || m == "HelpDialog") Game.Do("click " + m + "/Next");
 			return SESSION.gameManager.player != null;
 		}));
-		App.param.largerFactor = 1000; // no insect eats another unless a test makes it
 		return SESSION.gameManager.player;
 	}
 
@@ -40,11 +36,13 @@ public class MatchTests {
 		App.param.largerFactor = 1000;
 	}
 
+	static bool Shown(string path) { return !Game.Look(path).Contains("(not shown)"); }
+
 	static int Team(int t) { return (int)SESSION.matchManager.getMatchData()["t" + t]; }
 
 	static void RunToAwards() {
 		Assert.True(Game.RunUntil(() => SESSION.matchManager.isMatchOver, 300));
-		Assert.True(Game.RunUntil(() => Game.Look("MatchOverPanel/PlayAgain").Contains("Play again"), 10));
+		Assert.True(Game.RunUntil(() => Shown("MatchOverPanel/PlayAgain"), 10));
 	}
 
 	static void Send(string alias, int team, int score) {
@@ -58,7 +56,7 @@ public class MatchTests {
 		Player p = Play("massMatch");
 		Assert.Equal(0, p.GetTeamId());
 		Assert.True(Game.RunUntil(() => SESSION.gameManager.CountBotsByTeam(0) > 0 && SESSION.gameManager.CountBotsByTeam(1) > 0
-			&& Game.Look("ScorePanel").Contains("counterDown"), 5));
+			&& Shown("ScorePanel"), 5));
 		Assert.Matches("\"0:0[0-3]\"", Game.Look("ScorePanel/counterDown"));
 		Eat(p, 3);
 		Assert.Equal(3, Team(0));
@@ -113,6 +111,101 @@ public class MatchTests {
 		Game.Do("toggle MatchOverPanel/selectGameKind on", "click MatchOverPanel/PlayAgain");
 		Game.Run(0.5f);
 		Assert.Contains("GameKindSelect", Game.ShownMenus());
-		Assert.Contains("not shown", Game.Look("MatchOverPanel"));
+		Assert.False(Shown("MatchOverPanel"));
+	}
+
+	[Fact]
+	public void NoAwardThenPlayAgainThroughTheAdIntoALostMatch() {
+		Play("massMatch");
+		float storeMass = SESSION.sm.GetExtraMass();
+		RunToAwards();
+		Assert.Contains("\"No award this time\"", Game.Look("MatchOverPanel"));
+		Assert.DoesNotContain("personalMass", Game.Look("MatchOverPanel"));
+		Assert.Equal(storeMass, SESSION.sm.GetExtraMass());
+
+		Game.Do("click MatchOverPanel/PlayAgain");
+		Assert.True(Game.RunUntil(() => Shown("EarnByWatchDialog/Next"), 2));
+		Game.Do("toggle EarnByWatchDialog/toggle off", "click EarnByWatchDialog/Next");
+		Player p = Start();
+		Assert.False(SESSION.matchManager.isMatchOver);
+		Assert.True(Game.RunUntil(() => SESSION.gameManager.CountBotsByTeam(1) > 1, 5));
+		Eat(p, 3);
+		BotManager eater = null;
+		foreach (BotManager b in UnityEngine.Object.FindObjectsOfType<BotManager>()) if (b.GetTeamId() == 1) eater = b;
+		eater.SetMass(100);
+		Eat(eater, 20);
+		Assert.Equal(3, Team(0));
+		Assert.Equal(20, Team(1));
+		RunToAwards();
+		string over = Game.Look("MatchOverPanel");
+		Assert.Contains("team0Lost", over);
+		Assert.Contains("team1Won", over);
+		Assert.Contains("personalMass (0, 0) scale (1, 1) \"+" + App.param.massMatchMassForLoserFactor + " mass\"", over);
+		Assert.DoesNotContain("personalAcid", over);
+		Assert.Equal(storeMass + App.param.massMatchMassForLoserFactor, SESSION.sm.GetExtraMass());
+	}
+
+	[Fact]
+	public void PlayerJoinsTheSmallerTeam() {
+		Game.Boot();
+		Game.Do("toggle GameKindSelect/massMatch on", "click GameKindSelect/Next");
+		Assert.True(Game.RunUntil(() => SESSION.photonManager.Status == connectionStatus.JoinedRoom, 5));
+		// another client's spider on team 0
+		GameObject other = UnityEngine.Object.Instantiate((GameObject)Resources.Load(SESSION.gameManager.playerPrefab.name));
+		PhotonView view = other.GetComponent<PhotonView>() ?? other.AddComponent<PhotonView>();
+		view.ownerId = 7;
+		view.viewID = 7001;
+		other.GetComponent<Player>().SetTeamId(0);
+		Game.Run(0.1f);
+		Assert.Equal(1, SESSION.gameManager.CountPlayersByTeam(0));
+		Assert.Equal(1, Start().GetTeamId());
+	}
+
+	[Fact]
+	public void LongRunNeverEndsAndTheExitGateIsTheWayOut() {
+		Player p = Play("longGame");
+		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectsOfType<BotManager>().Length > 0, 5));
+		Eat(p, 3);
+		Assert.Empty(SESSION.matchManager.getMatchData());
+		Game.Run(20);
+		Assert.False(SESSION.matchManager.isMatchOver);
+		Assert.False(Shown("ScorePanel"));
+		Assert.False(Shown("MatchOverPanel"));
+		Assert.True(p != null);
+		p.SetMass(300);
+		float storeMass = SESSION.sm.GetExtraMass();
+		Vector3 gate = GameObject.Find("ExitGate").transform.position;
+		Assert.True(Game.RunUntil(() => { if (p != null) p.transform.position = gate; return SESSION.gameManager.player == null; }, 5));
+		Assert.Equal(storeMass + GameUtils.calcMassToExit(300), SESSION.sm.GetExtraMass());
+	}
+
+	[Fact]
+	public void ReconnectKeepsMassAcidAndGateDonations() {
+		Game.Boot();
+		SESSION.sm.SetCurrentMission(MissionType.amebas1);
+		Game.Boot(true);
+		// a long-run room that another client holds
+		LocalRoomServer.AddRoom("shared", new ExitGames.Client.Photon.Hashtable { { "gameType", (int)GameKind.simpleLongRun }, { "timeLeft", 0 } }, 1);
+		Game.Do("toggle GameKindSelect/longGame on", "click GameKindSelect/Next");
+		Player p = Start();
+		Assert.Equal("shared", PhotonNetwork.room.name);
+		p.SetMass(300);
+		p.addAcidAmount(40, false);
+		Gate gate = null;
+		Assert.True(Game.RunUntil(() => (gate = UnityEngine.Object.FindObjectOfType<Gate>()) != null, 3));
+		int oldId = p.GetOwnerId();
+		gate.DonateRPC(oldId, "Tester", 50);
+		Game.Run(1);
+		float mass = p.GetMass();
+
+		PhotonNetwork.Disconnect();
+		Assert.True(Game.RunUntil(() => SESSION.gameManager.player != null && SESSION.gameManager.player != p, 10));
+		p = SESSION.gameManager.player;
+		Assert.Equal("shared", PhotonNetwork.room.name);
+		Assert.True(p.GetMass() >= mass);
+		Assert.Equal(40, p.getAcidAmount());
+		Assert.True(Game.RunUntil(() => gate != null && gate.donors.ContainsKey(p.GetOwnerId()), 3));
+		Assert.Equal(50, gate.donors[p.GetOwnerId()]);
+		Assert.False(gate.donors.ContainsKey(oldId));
 	}
 }

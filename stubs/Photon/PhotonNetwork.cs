@@ -124,6 +124,9 @@ public static class PhotonNetwork {
 	// Instantiated views count up from 1001, above the ids (below 1000) that scene views carry.
 	static int epoch, lastViewId = 1000, lastRoomNumber;
 	static List<GameObject> spawned = new List<GameObject>();
+	// The scene objects (owner 0) of a room left while other clients hold it: they stay with that room.
+	static List<GameObject> kept = new List<GameObject>();
+	static Room keptRoom;
 	static readonly PhotonPlayer local = new PhotonPlayer();
 
 	internal static void ResetClient() {
@@ -132,6 +135,8 @@ public static class PhotonNetwork {
 		offline = false;
 		current = null;
 		spawned.Clear();
+		kept.Clear();
+		keptRoom = null;
 		local.ID = -1;
 		lastViewId = 1000;
 		lastRoomNumber = 0;
@@ -255,6 +260,13 @@ public static class PhotonNetwork {
 	}
 
 	static void Enter(Room r) {
+		if (r == keptRoom) {
+			spawned.AddRange(kept);
+		} else {
+			DestroyAll(kept);
+		}
+		kept = new List<GameObject>();
+		keptRoom = null;
 		r.players++;
 		local.ID = ++r.actors;
 		current = r;
@@ -266,6 +278,11 @@ public static class PhotonNetwork {
 		spawned = new List<GameObject>();
 		if (current != null && --current.players <= 0) {
 			LocalRoomServer.rooms.Remove(current);
+		} else if (current != null) {
+			DestroyAll(kept);
+			kept = left.FindAll(go => go != null && go.GetComponent<PhotonView>().ownerId == 0);
+			keptRoom = current;
+			left.RemoveAll(kept.Contains);
 		}
 		current = null;
 		local.ID = -1;

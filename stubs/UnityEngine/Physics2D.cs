@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): 2D circle colliders with trigger messages, and Rigidbody2D motion
+// Stand-in for the Unity engine (UnityEngine): 2D circle colliders with trigger messages (and a layer collision matrix), and Rigidbody2D motion
 // (velocity, forces with mass and drag, gravity (0, -9.81) times gravityScale; kinematic bodies only move by velocity; no collision response).
 using System;
 using System.Collections.Generic;

@@ -27,7 +27,7 @@ public class SupremeAmeba : Ameba {
 
 		public float acidDoze = 10f;
 		public float giftDoze = 10f;
-		public float giftForce = 40f;
+		public float giftForce = 100f;
 		public float acidContainerDoze = 20f;
 		public float mergeDelay = 8f;
 		public int maxClusterParts = 16;
