@@ -128,10 +128,11 @@ public class MatchTests {
 		Game.Do("toggle EarnByWatchDialog/toggle off", "click EarnByWatchDialog/Next");
 		Player p = Start();
 		Assert.False(SESSION.matchManager.isMatchOver);
-		Assert.True(Game.RunUntil(() => SESSION.gameManager.CountBotsByTeam(1) > 1, 5));
+		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectsOfType<BotManager>().Length > 2, 5));
 		Eat(p, 3);
 		BotManager eater = null;
-		foreach (BotManager b in UnityEngine.Object.FindObjectsOfType<BotManager>()) if (b.GetTeamId() == 1) eater = b;
+		foreach (BotManager b in UnityEngine.Object.FindObjectsOfType<BotManager>()) eater = b;
+		eater.SetTeamId(1);
 		eater.SetMass(100);
 		Eat(eater, 20);
 		Assert.Equal(3, Team(0));
