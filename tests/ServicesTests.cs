@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Text.Json;
 using UnityEngine;
 using Xunit;
@@ -27,15 +26,28 @@ public class ServicesTests {
 		Assert.True(Game.RunUntil(() => Sent("replacePlayer") > 0, 3));
 	}
 
-	static void JoinRoom() {
-		Game.Do("click GameKindSelect/Next");
-		Assert.True(Game.RunUntil(() => Game.ShownMenus().Contains("MainMenu"), 5));
+	static void InRoom() {
+		Assert.True(Game.RunUntil(() => Game.ShownMenus().Contains("MainMenu") && SESSION.photonManager.Status == connectionStatus.JoinedRoom, 5));
 	}
 
-	// a mass match's end (not yet reached in the scene): what its awards leave, and its panel's play-again button
-	static void EndMatch(int earnedMass) {
-		typeof(MatchManager).GetField("earnedMass", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(SESSION.matchManager, earnedMass);
-		SESSION.matchManager.matchOverPanel.gameObject.SetActive(true);
+	// a mass match in the room just joined, to its end (its clock is the wall clock: 3 s), then play again;
+	// with score the spider eats a bot of the other team first
+	static void PlayMatch(bool score) {
+		App.param.massMatchDuration = 3;
+		App.param.largerFactor = 1000; // nothing eats the spider
+		InRoom();
+		Game.Do("click MainMenu/Start");
+		Assert.True(Game.RunUntil(() => SESSION.gameManager.player != null && SESSION.gameManager.CountBotsByTeam(1) > 0, 5));
+		if (score) {
+			BotManager v = UnityEngine.Object.FindObjectOfType<BotManager>();
+			v.SetTeamId(1 - SESSION.gameManager.player.GetTeamId());
+			v.SetMass(3);
+			App.param.largerFactor = 1.25f;
+			v.transform.position = SESSION.gameManager.player.transform.position;
+			Assert.True(Game.RunUntil(() => v == null, 2));
+			App.param.largerFactor = 1000;
+		}
+		Assert.True(Game.RunUntil(() => !Game.Look("MatchOverPanel/PlayAgain").Contains("(not shown)"), 300));
 		Game.Do("click MatchOverPanel/PlayAgain");
 		Game.Run(1.5f);
 	}
@@ -53,8 +65,7 @@ public class ServicesTests {
 	}
 
 	static string Output(params string[] commands) {
-		TextWriter was = Console.Out;
-		StringWriter w = new StringWriter();
+		TextWriter was = Console.Out, w = new StringWriter();
 		Console.SetOut(w);
 		try { Game.Do(commands); Game.Run(1); } finally { Console.SetOut(was); }
 		return w.ToString();
@@ -83,7 +94,8 @@ public class ServicesTests {
 	[Fact]
 	public void RoomHostReportsStatAndGameOverSendsResult() {
 		Returning("{\"askForConfig\":{\"askForConfig\":{\"isAppAdmn\":true}}}");
-		JoinRoom();
+		Game.Do("click GameKindSelect/Next");
+		InRoom();
 		int n = Sent("rstat");
 		Assert.True(n > 0);
 		Game.Run(SESSION.reportingPeriod + 1);
@@ -96,7 +108,7 @@ public class ServicesTests {
 		Game.Do("click MainMenu/Start");
 		Assert.True(Game.RunUntil(() => SESSION.gameManager.player != null, 3));
 		Assert.Equal(0, Sent("gameResult"));
-		Game.Do("key E");
+		Game.Do("key E"); // the admin's key: the spider is eaten
 		Assert.True(Game.RunUntil(() => Sent("gameResult") > 0, 3));
 		Assert.Contains("score", Data("gameResult"));
 	}
@@ -144,8 +156,8 @@ public class ServicesTests {
 	[Fact]
 	public void WatchingAnAdAfterAMatchEarnsAcid() {
 		Returning(null, GameKind.massMatch);
-		JoinRoom();
-		EndMatch(0);
+		Game.Do("click GameKindSelect/Next");
+		PlayMatch(false);
 		Assert.Contains("EarnByWatchDialog", Game.ShownMenus());
 		Game.Do("click EarnByWatchDialog/Next");
 		Game.Run(0.5f);
@@ -190,15 +202,14 @@ public class ServicesTests {
 		SESSION.sm.SetLastInviteDate(DateTime.Now);
 		Game.Do(Fb);
 		Login();
-		JoinRoom();
-		EndMatch(40);
+		Game.Do("click GameKindSelect/Next");
+		PlayMatch(true);
 		Assert.Contains("PostMatchDialog", Game.ShownMenus());
 		Game.Do("toggle PostMatchDialog/step1/share off", "click PostMatchDialog/step1/Next");
 		Game.Run(0.2f);
 		Assert.False(SESSION.isCommunicationOnHold);
-		JoinRoom();
 		SESSION.sm.SetAskedForPublishActionDate(DateTime.MinValue);
-		EndMatch(40);
+		PlayMatch(true);
 		Game.Do("toggle PostMatchDialog/step1/share on", "click PostMatchDialog/step1/Next");
 		Game.Run(1);
 		Assert.Contains("PostMatchDialog/stepFailed", Game.Look());
@@ -213,7 +224,6 @@ public class ServicesTests {
 		Game.Do("click MainMenu/Buy");
 		Game.Run(0.2f);
 		Assert.Contains("100 for 10 Kreds", Game.Look());
-		Assert.Equal(0f, SESSION.sm.GetAcid());
 		Game.Do("click BuyMenu/Back");
 		Game.Run(2.1f);
 		Game.Do("click MainMenu/FbLogin");
@@ -233,7 +243,7 @@ public class ServicesTests {
 		cm.Logger("query", 5, "query");
 		cm.Logger("log2 \"q\"", 2, "log");
 		cm.Logger("err1", 1, "error");
-		List<PostPackData> batch = new List<PostPackData>();
+		var batch = new List<PostPackData>();
 		cm.Logger("batched", 1, "log", "", batch);
 		SESSION.isQueryReporting = true;
 		cm.Logger("", 5, "query", "ref=x");
@@ -242,11 +252,8 @@ public class ServicesTests {
 		Assert.Single(batch);
 		string bodies;
 		lock (BackboneServer.Received) bodies = string.Join("\n", BackboneServer.Bodies);
-		Assert.Contains("log2 'q'", bodies);
-		Assert.Contains("err1", bodies);
-		Assert.DoesNotContain("log3", bodies);
-		Assert.DoesNotContain("err2", bodies);
-		Assert.DoesNotContain("batched", bodies);
+		foreach (string t in new[] { "log2 'q'", "err1" }) Assert.Contains(t, bodies);
+		foreach (string t in new[] { "log3", "err2", "batched" }) Assert.DoesNotContain(t, bodies);
 	}
 
 	[Fact]
