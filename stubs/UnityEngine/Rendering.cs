@@ -34,6 +34,7 @@ namespace UnityEngine
 		public float speed = 1;
 		readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
 		public void SetBool(string name, bool value) => bools[name] = value;
+		public bool GetBool(string name) => bools.TryGetValue(name, out bool value) && value;
 	}
 
 	public sealed class Mesh : Object
