@@ -84,6 +84,11 @@ public static class Game {
 		return condition();
 	}
 
+	// The mass match clock is the wall clock (MatchProfile.endMatchTime): a test sets what is left of it.
+	public static void MatchTimeLeft(float seconds) {
+		UnityEngine.Object.FindObjectOfType<MatchProfile>().endMatchTime = DateTime.Now.AddSeconds(seconds);
+	}
+
 	public static List<string> BackboneActions() {
 		lock (BackboneServer.Received) return new List<string>(BackboneServer.Received);
 	}

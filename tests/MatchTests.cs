@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Mass match and long run (issue 8). The match clock is the wall clock (MatchProfile), so matches here last 3 s.
+// Mass match and long run (issue 8). Matches last 60 s of wall clock unless a test ends them (Game.MatchTimeLeft).
 public class MatchTests {
 	// a new user: game kind, alias, Start, the dialogs, the spider
 	static Player Play(string kind) {
 		Game.Boot();
-		App.param.massMatchDuration = 3;
+		App.param.massMatchDuration = 60;
 		App.param.largerFactor = 1000; // no insect eats another unless a test makes it
 		Game.Do("toggle GameKindSelect/" + kind + " on", "click GameKindSelect/Next");
 		return Start();
@@ -41,7 +41,8 @@ public class MatchTests {
 	static int Team(int t) { return (int)SESSION.matchManager.getMatchData()["t" + t]; }
 
 	static void RunToAwards() {
-		Assert.True(Game.RunUntil(() => SESSION.matchManager.isMatchOver, 300));
+		Game.MatchTimeLeft(0);
+		Assert.True(Game.RunUntil(() => SESSION.matchManager.isMatchOver, 10));
 		Assert.True(Game.RunUntil(() => Shown("MatchOverPanel/PlayAgain"), 10));
 	}
 
@@ -57,16 +58,18 @@ public class MatchTests {
 		Assert.Equal(0, p.GetTeamId());
 		Assert.True(Game.RunUntil(() => SESSION.gameManager.CountBotsByTeam(0) > 0 && SESSION.gameManager.CountBotsByTeam(1) > 0
 			&& Shown("ScorePanel"), 5));
-		Assert.Matches("\"0:0[0-3]\"", Game.Look("ScorePanel/counterDown"));
+		Assert.Matches("\"(1:00|0:5[0-9])\"", Game.Look("ScorePanel/counterDown"));
 		Eat(p, 3);
 		Assert.Equal(3, Team(0));
 		Assert.Contains("\"3\"", Game.Look("ScorePanel/team0Score"));
 		float half = App.param.massMatchWorldWidth / 2;
+		Game.MatchTimeLeft(30);
 		Assert.True(Game.RunUntil(() => World.maxX < half, 5));
 
 		float storeMass = SESSION.sm.GetExtraMass(), storeAcid = SESSION.sm.GetAcid();
 		int stars = SESSION.sm.GetStars();
-		Assert.True(Game.RunUntil(() => SESSION.matchManager.isMatchOver, 300));
+		Game.MatchTimeLeft(0);
+		Assert.True(Game.RunUntil(() => SESSION.matchManager.isMatchOver, 10));
 		// two rows of one bot merge; the player (3) beats itself, Widow (1+1) and Silky (1): 3 of 4 rows
 		Send("Widow", 0, 1); Send("Widow", 0, 1); Send("Silky", 0, 1); Send("Bugsy", 0, 50); Send("Nibbles", 1, 7);
 		RunToAwards();

@@ -30,10 +30,10 @@ public class ServicesTests {
 		Assert.True(Game.RunUntil(() => Game.ShownMenus().Contains("MainMenu") && SESSION.photonManager.Status == connectionStatus.JoinedRoom, 5));
 	}
 
-	// a mass match in the room just joined, to its end (its clock is the wall clock: 3 s), then play again;
+	// a mass match in the room just joined, ended by the test, then play again;
 	// with score the spider eats a bot of the other team first
 	static void PlayMatch(bool score) {
-		App.param.massMatchDuration = 3;
+		App.param.massMatchDuration = 60;
 		App.param.largerFactor = 1000; // nothing eats the spider
 		InRoom();
 		Game.Do("click MainMenu/Start");
@@ -47,7 +47,8 @@ public class ServicesTests {
 			Assert.True(Game.RunUntil(() => v == null, 2));
 			App.param.largerFactor = 1000;
 		}
-		Assert.True(Game.RunUntil(() => !Game.Look("MatchOverPanel/PlayAgain").Contains("(not shown)"), 300));
+		Game.MatchTimeLeft(0);
+		Assert.True(Game.RunUntil(() => !Game.Look("MatchOverPanel/PlayAgain").Contains("(not shown)"), 10));
 		Game.Do("click MatchOverPanel/PlayAgain");
 		Game.Run(1.5f);
 	}
