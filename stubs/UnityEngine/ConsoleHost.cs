@@ -131,6 +131,7 @@ namespace UnityEngine
 						Input.Press(keys);
 						break;
 					case "mouse": Input.mousePosition = new Vector3(Num(ref rest), Num(ref rest), 0); break;
+					case "tilt": Input.acceleration = new Vector3(Num(ref rest), Num(ref rest), 0); break;
 					case "wheel": Input.Wheel(Num(ref rest)); break;
 					case "drag":
 						spec = Next(ref rest);

@@ -22,6 +22,7 @@ namespace UnityEngine
 		static float wheel, wheelNext;
 		internal static readonly List<KeyCode> downOrder = new List<KeyCode>();
 		public static Vector3 mousePosition { get; internal set; }
+		public static Vector3 acceleration { get; internal set; } // the device's tilt, held until the host's next `tilt`
 
 		public static bool GetKey(KeyCode key) => held.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
@@ -43,7 +44,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			held.Clear(); down.Clear(); up.Clear(); pressNext.Clear(); releaseNext.Clear(); downOrder.Clear();
-			wheel = wheelNext = 0; mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0); // the pointer rests mid-window
+			wheel = wheelNext = 0; acceleration = Vector3.zero; mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0); // the pointer rests mid-window
 		}
 	}
 }
