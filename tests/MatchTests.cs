@@ -99,6 +99,9 @@ public class MatchTests {
 		Game.Do("key Return");
 		Game.Run(0.1f);
 		Assert.Contains("\"Tester: hello all\"", Game.Look("MatchOverPanel/Chat"));
+		Game.Do("gui bye", "click Send"); // the OnGUI button, not the hidden DailyBonus/Send
+		Game.Run(0.1f);
+		Assert.Contains("\"Tester: bye\"", Game.Look("MatchOverPanel/Chat"));
 		// likes: another client likes the player; the player likes three rows, then the buttons hide
 		int likes = SESSION.sm.GetLikes();
 		UnityEngine.Object.FindObjectOfType<MatchOverPanelManager>().GetComponent<PhotonView>().RPC("receiveLike", PhotonTargets.All, SESSION.sm.GetTempId());
@@ -166,7 +169,7 @@ public class MatchTests {
 	}
 
 	[Fact]
-	public void LongRunNeverEndsAndTheExitGateIsTheWayOut() {
+	public void LongRunNeverEnds() {
 		Player p = Play("longGame");
 		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectsOfType<BotManager>().Length > 0, 5));
 		Eat(p, 3);
@@ -176,10 +179,28 @@ public class MatchTests {
 		Assert.False(Shown("ScorePanel"));
 		Assert.False(Shown("MatchOverPanel"));
 		Assert.True(p != null);
-		p.SetMass(300);
-		float storeMass = SESSION.sm.GetExtraMass();
+	}
+
+	[Fact]
+	public void ExitGateOnlyWhereTheGameHasAMissionExit() {
+		Player p = Play("massMatch");
 		Vector3 gate = GameObject.Find("ExitGate").transform.position;
+		float storeMass = SESSION.sm.GetExtraMass();
+		Game.RunUntil(() => { p.transform.position = gate; return false; }, 3);
+		Assert.False(Shown("ExitGate/panel"));
+		Assert.True(p != null);
+		Assert.Equal(storeMass, SESSION.sm.GetExtraMass());
+		// play again into the long run: the gate is back and takes the player out
+		RunToAwards();
+		Environment.SetEnvironmentVariable("SPIDERBITES_ADS_NOFILL", "1");
+		Game.Do("toggle MatchOverPanel/selectGameKind on", "click MatchOverPanel/PlayAgain");
+		Game.Run(0.5f);
+		Game.Do("toggle GameKindSelect/longGame on", "click GameKindSelect/Next");
+		p = Start();
+		p.SetMass(300);
+		storeMass = SESSION.sm.GetExtraMass();
 		Assert.True(Game.RunUntil(() => { if (p != null) p.transform.position = gate; return SESSION.gameManager.player == null; }, 5));
+		Assert.True(Shown("ExitGate/panel"));
 		Assert.Equal(storeMass + GameUtils.calcMassToExit(300), SESSION.sm.GetExtraMass());
 	}
 

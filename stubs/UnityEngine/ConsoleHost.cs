@@ -94,7 +94,7 @@ namespace UnityEngine
 					case "click":
 						spec = Next(ref rest);
 						g = spec.Length == 0 ? null : Engine.FindObject(spec, true);
-						if (g == null && GUI.shown.Contains("[" + spec + "]")) { GUI.click = spec; break; }
+						if ((g == null || !g.activeInHierarchy) && GUI.shown.Contains("[" + spec + "]")) { GUI.click = spec; break; }
 						if (Obj(spec) == null || !Shown(g, spec)) break;
 						var b = g.GetComponent<Button>();
 						var t = g.GetComponent<Toggle>();

@@ -21,7 +21,7 @@ public class ExitGate : MonoBehaviour {
 
 	void OnTriggerEnter2D( Collider2D other ){
 		Player p=other.gameObject.GetComponent<Player>();
-		if(p==null || p.IsMaster()==false){
+		if(p==null || p.IsMaster()==false || SESSION.matchManager.isHasMissionExit()==false){
 			return;
 		}
 		StartCoroutine ("checkStaying");
@@ -35,7 +35,7 @@ public class ExitGate : MonoBehaviour {
 			return;
 		}
 		isExiting=false;
-		StopAllCoroutines();
+		StopCoroutine("checkStaying");
 		particles.SetActive (false);
 	}
 	
@@ -55,6 +55,7 @@ public class ExitGate : MonoBehaviour {
 
 	private IEnumerator watchForMass(){
 		while(true){
+			panelTransform.gameObject.SetActive(SESSION.matchManager.isHasMissionExit());
 			if(SESSION.gameManager.player!=null){
 				float cm=SESSION.gameManager.player.GetMaxMassOfClaster(false);
 				float nn=GameUtils.calcMassToExit (cm);
