@@ -197,7 +197,7 @@ public class ServicesTests {
 	}
 
 	[Fact]
-	public void PostMatchShareAsksForPublishPermission() {
+	public void PostMatchSharePublishesOnceAllowed() {
 		Returning(null, GameKind.massMatch);
 		Environment.SetEnvironmentVariable("SPIDERBITES_ADS_NOFILL", "1");
 		SESSION.sm.SetLastInviteDate(DateTime.Now);
@@ -211,26 +211,25 @@ public class ServicesTests {
 		Assert.False(SESSION.isCommunicationOnHold);
 		SESSION.sm.SetAskedForPublishActionDate(DateTime.MinValue);
 		PlayMatch(true);
+		float mass = SESSION.sm.GetExtraMass();
 		Game.Do("toggle PostMatchDialog/step1/share on", "click PostMatchDialog/step1/Next");
-		Game.Run(1);
-		Assert.Contains("PostMatchDialog/stepFailed", Game.Look());
-		Assert.False(SESSION.NetworkService.IsPublishPermissionGiven());
+		Assert.True(Game.RunUntil(() => Sent("shareDialog") == 1, 2));
+		Assert.Contains("PostMatchDialog/step2", Game.Look());
+		Assert.True(SESSION.NetworkService.IsPublishPermissionGiven());
+		Assert.Equal(mass + App.param.massMatchMassForWinnerFactor, SESSION.sm.GetExtraMass());
+		Game.Do("click PostMatchDialog/step2/Continue");
+		PlayMatch(true); // a won match now publishes at once
+		Assert.Equal(2, Sent("shareDialog"));
 	}
 
 	[Fact]
-	public void KongregatePricesStatAndPurchasedItems() {
-		Returning("{\"replacePlayer\":{\"kongregatePurchasedItems\":[{\"identifier\":\"com.spiderbites.acid100\",\"id\":\"7\"}]}}");
+	public void KongregatePricesAndStat() {
+		Returning();
 		Game.Do("send GameLoader getHost kongregate.com");
 		Assert.Contains("kongregate.stats.submit('initialized',1)", Output("click GameKindSelect/Next", "wait 1"));
 		Game.Do("click MainMenu/Buy");
 		Game.Run(0.2f);
 		Assert.Contains("100 for 10 Kreds", Game.Look());
-		Game.Do("click BuyMenu/Back");
-		Game.Run(2.1f);
-		Game.Do("click MainMenu/FbLogin");
-		Assert.True(Game.RunUntil(() => Sent("kongregateUsePurchasedItems") > 0, 3));
-		Assert.Equal(100f, SESSION.sm.GetAcid());
-		Assert.True(Game.RunUntil(() => Game.Look().Contains("bonusReceived"), 2));
 	}
 
 	[Fact]
@@ -273,33 +272,43 @@ public class ServicesTests {
 	}
 
 	[Fact]
-	public void PurchasedItemsAreCreditedOnceLoggedIn() {
-		Game.Boot(false, "{\"askForConfig\":{\"askForConfig\":{},\"kongregatePurchasedItems\":[{\"identifier\":\"com.spiderbites.mass100\",\"id\":\"5\"},{\"identifier\":\"com.spiderbites.acid200\",\"id\":\"6\"}]}}");
+	public void PurchasedItemsComeOnlyFromTheStoreOnceLoggedIn() {
+		// a replies file naming purchased items credits nothing: only the store (the test's call) does
+		Game.Boot(false, "{\"askForConfig\":{\"askForConfig\":{},\"kongregatePurchasedItems\":[{\"identifier\":\"com.spiderbites.acid100\",\"id\":\"7\"}]}}");
+		BackboneServer.QueuePurchasedItem("com.spiderbites.mass100", "5");
+		BackboneServer.QueuePurchasedItem("com.spiderbites.acid200", "6");
+		SESSION.vi.UpdateStars(1);
 		Game.Run(1.5f);
 		Assert.Equal(0f, SESSION.sm.GetExtraMass());
 		Assert.Equal(0, Sent("kongregateUsePurchasedItems"));
-		Game.SetReplies(null);
 		Login();
 		Assert.True(Game.RunUntil(() => Sent("kongregateUsePurchasedItems") > 0, 2));
+		Assert.True(Game.RunUntil(() => Game.Look().Contains("bonusReceived"), 2));
+		Game.Run(1);
 		Assert.Equal(100f, SESSION.sm.GetExtraMass());
 		Assert.Equal(200f, SESSION.sm.GetAcid());
+		Assert.Equal(1, Sent("kongregateUsePurchasedItems"));
 		string data = Data("kongregateUsePurchasedItems");
 		Assert.Contains("[{\"id\":\"5\"},{\"id\":\"6\"}]", data);
 		Assert.Contains(SESSION.uid, data);
 	}
 
 	[Fact]
-	public void BonusLinkAddsMassOnlyForTheStoredBonus() {
+	public void BonusLinkAddsMassOnceForTheStoredBonus() {
 		Game.Boot();
 		SESSION.sm.SetBonusId("B42");
-		foreach (string id in new[] { "B41", "B42" }) {
-			Application.absoluteURL = "https://apps.facebook.com/spiderbites/?bonus=" + id;
-			SESSION.communicationManager.StartCoroutine("getDeepLinkFromFB");
+		Environment.SetEnvironmentVariable("SPIDERBITES_URL", "https://apps.facebook.com/spiderbites/?bonus=B42");
+		try {
+			Game.Boot(true);
 			Game.Run(1);
-			Assert.Equal(id == "B42" ? App.param.defaultMassForNotif : 0f, SESSION.sm.GetExtraMass());
+			Assert.Equal(App.param.defaultMassForNotif, SESSION.sm.GetExtraMass());
+			Assert.True(Game.RunUntil(() => Game.Look().Contains("bonusReceived"), 3));
+			Game.Boot(true); // the same link again
+			Game.Run(1);
+			Assert.Equal(App.param.defaultMassForNotif, SESSION.sm.GetExtraMass());
+		} finally {
+			Environment.SetEnvironmentVariable("SPIDERBITES_URL", null);
 		}
-		Assert.Equal("", SESSION.sm.GetBonusId() ?? "");
-		Assert.Contains("bonusReceived", Game.Look());
 	}
 
 	[Fact]

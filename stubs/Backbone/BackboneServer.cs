@@ -4,6 +4,8 @@
 // Answer: one JSON object. For each action, the keys that the replies file gives for its actionId, else {actionId: {}}.
 // The replies file is named by SPIDERBITES_REPLIES: {"askForConfig": {"askForConfig": {"isBonusReady": true}, "loadPlayer": {..}}, ..};
 // it is read again for each request, so tests may change it.
+// It is the store of record for Kongregate purchases and answers as billing does: never kongregatePurchasedItems from
+// the replies file; only a test's QueuePurchasedItem puts items into the next answer, once.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +21,13 @@ public static class BackboneServer
 	public static readonly List<string> Received = new List<string>(); // action ids, in arrival order (lock it to read)
 	public static readonly List<string> Bodies = new List<string>();   // request bodies, in arrival order
 	static HttpListener listener;
+	static readonly JsonArray purchased = new JsonArray();
+
+	// Test hook: a paid Kongregate item, handed out in the next answer only.
+	public static void QueuePurchasedItem(string identifier, string id)
+	{
+		lock (Received) purchased.Add(new JsonObject { ["identifier"] = identifier, ["id"] = id });
+	}
 
 	// Listens on http://127.0.0.1:port/ (a free port when 0); returns that base URL.
 	public static string Start(int port = 0)
@@ -82,12 +91,15 @@ public static class BackboneServer
 		{
 			Bodies.Add(body);
 			Received.AddRange(ids);
+			if (purchased.Count > 0) answer["kongregatePurchasedItems"] = purchased.DeepClone();
+			purchased.Clear();
 		}
 		foreach (string id in ids)
 		{
 			JsonObject keys = replies == null ? null : replies[id] as JsonObject;
 			if (keys == null) answer[id] = new JsonObject();
-			else foreach (KeyValuePair<string, JsonNode> kv in keys) answer[kv.Key] = kv.Value == null ? null : kv.Value.DeepClone();
+			else foreach (KeyValuePair<string, JsonNode> kv in keys)
+				if (kv.Key != "kongregatePurchasedItems") answer[kv.Key] = kv.Value == null ? null : kv.Value.DeepClone();
 		}
 		return answer.ToJsonString();
 	}

@@ -93,6 +93,7 @@ namespace Facebook.Unity
 		public static string AppId { get; private set; }
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
+		static int posts;
 
 		static void Reply<T>(FacebookDelegate<T> callback, Result result, Action before = null) where T : IResult
 		{
@@ -111,26 +112,28 @@ namespace Facebook.Unity
 			});
 		}
 
-		// The local account accepts every read permission asked (comma lists too); publish_* ones are never granted.
+		// The local account accepts every permission asked (comma lists too); a read login grants no publish_* ones.
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
+		{
+			LogIn(permissions, callback, false);
+		}
+
+		public static void LogInWithPublishPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
+		{
+			LogIn(permissions, callback, true);
+		}
+
+		static void LogIn(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback, bool publish)
 		{
 			List<string> granted = new List<string> { "public_profile" };
 			if (IsLoggedIn) granted = AccessToken.CurrentAccessToken.Permissions.ToList();
 			foreach (string p in permissions ?? new string[0])
 				foreach (string s in (p ?? "").Split(','))
-					if (s.Trim() != "" && !s.Trim().StartsWith("publish_") && !granted.Contains(s.Trim())) granted.Add(s.Trim());
+					if (s.Trim() != "" && (publish || !s.Trim().StartsWith("publish_")) && !granted.Contains(s.Trim())) granted.Add(s.Trim());
 			AccessToken token = new AccessToken(LocalUserId, granted);
 			Result r = new Result(new Dictionary<string, object> {
 				{ "user_id", LocalUserId }, { "access_token", token.TokenString }, { "granted_permissions", granted } }) { AccessToken = token };
 			Reply(callback, r, () => AccessToken.CurrentAccessToken = token);
-		}
-
-		// The player declines the publish dialog.
-		public static void LogInWithPublishPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
-		{
-			Result r = Result.UserCancelled();
-			r.AccessToken = AccessToken.CurrentAccessToken;
-			Reply(callback, r);
 		}
 
 		// Test hook (also in the SDK): forget the signed-in account.
@@ -153,8 +156,10 @@ namespace Facebook.Unity
 			string edge = path.Length > 1 ? path[1] : null;
 			if ((path[0] != t.UserId && path[0] != "me") || path.Length > 2 || (method == HttpMethod.DELETE))
 				return Result.Failed("Unsupported " + method.ToString().ToLower() + " request. Object with ID '" + q[0].Trim('/') + "' does not exist.", 100);
-			if (method == HttpMethod.POST)
+			if (method == HttpMethod.POST && (edge == null || !t.Permissions.Contains("publish_actions")))
 				return Result.Failed("(#200) Requires extended permission: publish_actions", 200);
+			if (method == HttpMethod.POST)
+				return new Result(new Dictionary<string, object> { { "id", t.UserId + "_" + (++posts) } }); // a story on the account's own edge
 			Dictionary<string, object> d = new Dictionary<string, object>();
 			if (edge == "permissions")
 				d["data"] = t.Permissions.Select(p => (object)new Dictionary<string, object> { { "permission", p }, { "status", "granted" } }).ToList();

@@ -16,10 +16,10 @@ namespace UnityEngine
 		internal static readonly JsonSerializerOptions Json = new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		internal static LogCallback logCallback;
-		// The page's URL as the player would see it (empty outside a web page); tests and the host may set it.
-		public static string absoluteURL { get; set; } = "";
+		// The page's URL as the player would see it: SPIDERBITES_URL (empty when unset, outside a web page).
+		public static string absoluteURL => Environment.GetEnvironmentVariable("SPIDERBITES_URL") ?? "";
 		public static bool isMobilePlatform => Screen.phone;
-		internal static void Reset() { logCallback = null; absoluteURL = ""; }
+		internal static void Reset() { logCallback = null; }
 		public static void RegisterLogCallback(LogCallback handler) => logCallback = handler;
 		public static void LoadLevel(string name) => Engine.LoadLevel(name);
 		static void Page(string line) { Console.WriteLine("[page] " + line.Replace("\r", "").Replace("\n", " ")); }
