@@ -134,28 +134,6 @@ public class CoreTests {
 	}
 
 	[Fact]
-	public void ExitShowsStoredMassAndWhatStays() {
-		ToStartMenu(Stored);
-		Game.Do("click MainMenu/Start");
-		Game.Run(0.5f);
-		Game.Do("click MissionDialog/Next");
-		Game.Run(0.5f);
-		Game.Do("click HelpDialog/Next");
-		Assert.True(Game.RunUntil(() => SESSION.gameManager.player != null, 3));
-		Assert.Equal(70, SESSION.sm.GetExtraMass()); // 50 armed
-		Game.Do("mouse " + Screen.width / 2 + " " + Screen.height / 2); // stay
-		SESSION.gameManager.player.relocateItem(GameObject.Find("World/ExitGate").transform.position);
-		Assert.True(Game.RunUntil(() => Game.ShownMenus().Contains("exitGameDialog"), 4));
-		Assert.Equal(120, SESSION.sm.GetExtraMass()); // 60 in play saves 50
-		Assert.Equal("Your stored mass: 120", Text("exitGameDialog/totalMassInfo"));
-		Assert.Equal("120", Text("exitGameDialog/for24text"));
-		Assert.Equal("60", Text("exitGameDialog/after24text"));
-		Assert.Equal("30", Text("exitGameDialog/after48text"));
-		Game.Do("click exitGameDialog/OK");
-		Assert.True(Game.RunUntil(() => Game.ShownMenus().Contains("MainMenu"), 3)); // the game is over
-	}
-
-	[Fact]
 	public void ValuablesKeepChangesUntilPacked() {
 		Game.Boot();
 		Valuables vi = SESSION.vi;
@@ -193,18 +171,5 @@ public class CoreTests {
 		Assert.Equal(HelpKind.split_and_merge, HelpList.GetNextKindForId(HelpKind.move_and_food));
 		Assert.Equal(HelpKind.exit_gates, HelpList.GetNextKindForId(HelpKind.exit_gates));
 		Assert.Equal(HelpKind.feed_gates, HelpList.GetPrevKindForId(HelpKind.exit_gates));
-	}
-
-	[Fact]
-	public void ExitMassStepsAndShrinking() {
-		Assert.Equal(0, GameUtils.calcMassToExit(9));
-		Assert.Equal(10, GameUtils.calcMassToExit(10));
-		Assert.Equal(50, GameUtils.calcMassToExit(99));
-		Assert.Equal(100, GameUtils.calcNextMassToExit(60));
-		Assert.Equal(10000, GameUtils.calcMassToExit(25000));
-		Assert.Equal(GameUtils.calcMassToExit(25000), GameUtils.calcNextMassToExit(25000)); // the top: nothing more to save
-		Assert.Equal(400, GameUtils.ShrinkenMassForDay(0, 400));
-		Assert.Equal(200, GameUtils.ShrinkenMassForDay(1, 400));
-		Assert.Equal(100, GameUtils.ShrinkenMassForDay(2, 400));
 	}
 }

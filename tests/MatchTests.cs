@@ -227,6 +227,8 @@ public class MatchTests {
 		Assert.True(Game.RunUntil(() => SESSION.gameManager.player != null && SESSION.gameManager.player != p, 10));
 		p = SESSION.gameManager.player;
 		Assert.Equal("shared", PhotonNetwork.room.name);
+		Assert.DoesNotContain("MainMenu", Game.ShownMenus()); // no game over
+		Assert.DoesNotContain("gameResult", Game.BackboneActions());
 		Assert.True(p.GetMass() >= mass);
 		Assert.Equal(40, p.getAcidAmount());
 		Assert.True(Game.RunUntil(() => gate != null && gate.donors.ContainsKey(p.GetOwnerId()), 3));

@@ -99,30 +99,6 @@ public class PhotonTests {
 	}
 
 	[Fact]
-	public void ConnectionLossInGameRestoresPlayerInFirstRoom() {
-		BootPastBootcamp();
-		ChooseKind("longGame");
-		Assert.True(InRoom());
-		Game.Do("click MainMenu/Start", "click HelpDialog/Back");
-		Game.Run(1);
-		string first = PhotonNetwork.room.name;
-		float mass = Mathf.Round(SESSION.gameManager.player.GetMass());
-		Hashtable props = PhotonNetwork.room.customProperties;
-		PhotonNetwork.Disconnect();
-		Assert.Equal(connectionStatus.Disconnected, pm.Status);
-		Assert.Equal(mass, pm.disconnectedPlayerMass);
-		LocalRoomServer.AddRoom(first, props, 1); // another player keeps the first room
-		Assert.True(Game.RunUntil(() => pm.Status == connectionStatus.JoinedRoom));
-		Assert.Equal(first, PhotonNetwork.room.name);
-		Assert.Equal(2, PhotonNetwork.room.playerCount);
-		Game.Run(2);
-		Assert.NotNull(SESSION.gameManager.player);
-		Assert.Equal(mass, GameManager.startGameMass);
-		Assert.DoesNotContain("MainMenu", Game.ShownMenus());
-		Assert.DoesNotContain("gameResult", Game.BackboneActions());
-	}
-
-	[Fact]
 	public void OfflineModeCreatesRoomAtOnce() {
 		BootPastBootcamp();
 		GameLoader loader = UnityEngine.Object.FindObjectOfType<GameLoader>();

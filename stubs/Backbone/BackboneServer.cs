@@ -1,6 +1,5 @@
 // Stand-in for the game's backend ("backbone"): a loopback HTTP server that answers from a replies file.
 // Request (as BackboneService posts it, unencrypted): a JSON object {"actions":[{"actionId":"..","data":"<json string>"},..], ..ids}.
-// Also taken: a bare JSON array of those actions, or a form field (x-www-form-urlencoded) holding either.
 // Answer: one JSON object. For each action, the keys that the replies file gives for its actionId, else {actionId: {}}.
 // The replies file is named by SPIDERBITES_REPLIES: {"askForConfig": {"askForConfig": {"isBonusReady": true}, "loadPlayer": {..}}, ..};
 // it is read again for each request, so tests may change it.
@@ -106,14 +105,8 @@ public static class BackboneServer
 
 	static List<string> ActionIds(string body)
 	{
-		JsonNode request = Parse(body);
-		if (request == null)
-			foreach (string field in body.Split('&'))
-			{
-				request = Parse(WebUtility.UrlDecode(field.Substring(field.IndexOf('=') + 1)));
-				if (request is JsonArray || (request is JsonObject && request["actions"] != null)) break;
-			}
-		JsonArray actions = request as JsonArray ?? (request is JsonObject ? request["actions"] as JsonArray : null);
+		JsonObject request = Parse(body) as JsonObject;
+		JsonArray actions = request == null ? null : request["actions"] as JsonArray;
 		List<string> ids = new List<string>();
 		if (actions != null)
 			foreach (JsonNode a in actions)

@@ -7,7 +7,6 @@ using UnityEngine;
 
 namespace Photon {
 	public class MonoBehaviour : UnityEngine.MonoBehaviour {
-		public PhotonView photonView { get { return GetComponent<PhotonView>(); } }
 	}
 }
 

@@ -163,22 +163,6 @@ namespace UnityEngine
 		public static T Load<T>(string path) where T : Object { return Load(path) as T; }
 	}
 
-	public sealed class WWWForm
-	{
-		readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
-		public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
-		public Dictionary<string, string> headers { get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; } }
-		public byte[] data
-		{
-			get
-			{
-				var parts = new List<string>();
-				foreach (var f in fields) parts.Add(Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value));
-				return Encoding.UTF8.GetBytes(string.Join("&", parts));
-			}
-		}
-	}
-
 	// Real HTTP, asynchronous: isDone turns true when the answer is in; a coroutine may yield it.
 	public sealed class WWW : IDisposable
 	{
@@ -190,8 +174,6 @@ namespace UnityEngine
 		byte[] body = new byte[0];
 
 		public WWW(string url) : this(url, null, null) { }
-		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			var req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);

@@ -117,7 +117,7 @@ namespace UnityEngine
 				if (!scenes.TryGetValue(pendingLevel, out build)) Debug.LogError("Level '" + pendingLevel + "' couldn't be loaded because it has not been registered");
 				else
 				{
-					foreach (GameObject g in Objects()) if (g.transform.parentT == null && !g.keep) DestroyNow(g, true);
+					foreach (GameObject g in Objects()) if (g.transform.parentT == null) DestroyNow(g, true);
 					Guard(build);
 				}
 				pendingLevel = null;

@@ -31,12 +31,6 @@ namespace UnityEngine
 
 		public static void Destroy(Object obj) => Destroy(obj, 0);
 		public static void Destroy(Object obj, float t) { if (!Dead(obj)) Engine.DestroyLater(obj, t); }
-		public static void DestroyImmediate(Object obj) { if (!Dead(obj)) Engine.DestroyNow(obj, true); }
-		public static void DontDestroyOnLoad(Object obj)
-		{
-			GameObject g = obj as GameObject ?? (obj as Component)?.go;
-			if (g != null) g.transform.root.go.keep = true;
-		}
 		public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null);
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 			=> (T)Cloner.Clone(original, t => { t.position = position; t.rotation = rotation; });
@@ -64,7 +58,7 @@ namespace UnityEngine
 	public sealed class GameObject : Object
 	{
 		internal readonly List<Component> comps = new List<Component>();
-		internal bool selfActive = true, asset, keep;
+		internal bool selfActive = true, asset;
 		public string tag = "Untagged";
 		public int layer;
 
@@ -185,7 +179,6 @@ namespace UnityEngine
 			set => leuler = new Vector3(value.x, value.y, value.z - (parentT == null ? 0 : parentT.WorldZ));
 		}
 		public Quaternion rotation { get => Quaternion.Euler(0, 0, WorldZ); set => eulerAngles = value.eulerAngles; }
-		public void Rotate(Vector3 eulers) => leuler.z += eulers.z;
 		public void Translate(Vector3 t) => position += Rot(t, WorldZ);
 
 		public Transform parent { get => parentT; set => SetParent(value, true); }
@@ -209,7 +202,6 @@ namespace UnityEngine
 			if (was != go.activeInHierarchy) Engine.Refresh(go);
 		}
 		public int childCount => children.Count;
-		public Transform GetChild(int i) => children[i];
 		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 		// a child name or a path "A/B" below this transform
 		public Transform Find(string path)

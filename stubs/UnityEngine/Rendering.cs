@@ -68,7 +68,6 @@ namespace UnityEngine
 		public bool mute;
 		static void Sound(AudioClip clip, float volume) { if (clip != null && volume > 0) Console.WriteLine("[sound] " + clip.name); }
 		public void Play() { if (!mute) Sound(clip, volume); }
-		public void PlayOneShot(AudioClip c) { if (!mute) Sound(c, volume); }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => Sound(clip, 1);
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) => Sound(clip, volume);
 	}

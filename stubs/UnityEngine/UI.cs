@@ -47,7 +47,6 @@ namespace UnityEngine.UI
 	public class Image : Graphic
 	{
 		public Sprite sprite;
-		public float fillAmount = 1;
 	}
 
 	public class Selectable : MonoBehaviour
@@ -103,6 +102,5 @@ namespace UnityEngine.SceneManagement
 {
 	public static class SceneManager
 	{
-		public static void LoadScene(string sceneName) => Application.LoadLevel(sceneName);
 	}
 }
