@@ -129,6 +129,10 @@ public class ServicesTests {
 		Assert.NotEqual("0", SESSION.uid);
 		Assert.Equal(SESSION.uid, SESSION.sm.GetStoredUid());
 		Assert.Contains(tid, Data("replacePlayer"));
+		bool read = false;
+		SESSION.NetworkService.readRequests(() => read = true);
+		Assert.True(Game.RunUntil(() => read, 1));
+		Assert.True(((FBService)SESSION.NetworkService).IsRequestsDataReady());
 		Game.Do("click GameKindSelect/Next");
 		Game.Run(1);
 		Assert.Equal("Local", SESSION.alias); // the local account's first name
@@ -152,6 +156,19 @@ public class ServicesTests {
 		Game.Do("click BuyMenu/acid100");
 		Assert.True(Game.RunUntil(() => Sent("unibillReceipts") > 0, 2));
 		Assert.Equal(100f, SESSION.sm.GetAcid());
+		// in the web page the canvas takes the payment
+		Environment.SetEnvironmentVariable("SPIDERBITES_URL", "https://apps.facebook.com/spiderbites/");
+		try {
+			Game.Boot(true);
+			Game.Do(Fb, "click GameKindSelect/Next");
+			Game.Run(1);
+			Game.Do("click MainMenu/Buy");
+			Game.Run(0.2f);
+			Assert.Contains("FB Payment Pay invoked", Output("click BuyMenu/acid100"));
+			Assert.Equal(100f, SESSION.sm.GetAcid());
+		} finally {
+			Environment.SetEnvironmentVariable("SPIDERBITES_URL", null);
+		}
 	}
 
 	[Fact]
@@ -260,7 +277,7 @@ public class ServicesTests {
 	public void ConfigAnswerSetsEachKey() {
 		Game.Boot();
 		SESSION.sm.SetStars(3);
-		Game.Boot(true, "{\"askForConfig\":{\"askForConfig\":{\"resetPlayerNow\":1,\"log\":2,\"errorlog\":1,\"reportQuery\":true,\"isAppAdmn\":true,\"isDebug\":true,"
+		Game.Boot(true, "{\"askForConfig\":{\"askForConfig\":{\"evalOneTime\":\"e30=\",\"resetPlayerNow\":1,\"log\":2,\"errorlog\":1,\"reportQuery\":true,\"isAppAdmn\":true,\"isDebug\":true,"
 			+ "\"nochat\":true,\"noalias\":true,\"isBonusReady\":true,\"isNewPlayer\":true,\"btl\":3600,\"lbd\":\"B7\"}}}");
 		Assert.True(Game.RunUntil(() => SESSION.isGameConfigReceived, 2));
 		Assert.Equal(0, SESSION.sm.GetStars());
@@ -269,6 +286,11 @@ public class ServicesTests {
 		Assert.True(SESSION.isQueryReporting && SESSION.isAdmin && SESSION.isDebug && SESSION.nochat && SESSION.noalias && SESSION.isBonusReady && SESSION.isNewPlayer);
 		Assert.InRange((SESSION.sm.GetNextBonusDate() - DateTime.Now).TotalMinutes, 58, 61);
 		Assert.Equal("B7", SESSION.bonusCode);
+		// a reset forgets the floats read before it too
+		SESSION.sm.SetAcid(50);
+		Assert.Equal(50f, SESSION.sm.GetAcid());
+		StorageManager.GetInstance().removeAllPlayerStorage();
+		Assert.Equal(0f, SESSION.sm.GetAcid());
 	}
 
 	[Fact]

@@ -6,7 +6,7 @@ public class ApplePayment : IPayment
     System.Action<PaymentData> callback;
     public void init()
     {  
-        if(Resources.Load("unibillInventory.json") == null)
+        if(Resources.Load("unibillInventory") == null)
         {
             App.log("You must define your purchasable inventory within the inventory editor!");
         }

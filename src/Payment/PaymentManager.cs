@@ -19,7 +19,7 @@ public class PaymentManager : MonoBehaviour {
         {
             _pm = this;
 
-            ps = new GooglePayment();
+            ps = Application.platform == RuntimePlatform.WebGLPlayer ? null : new GooglePayment();
 
             if (ps != null)
             {

@@ -7,7 +7,7 @@ public class WindowsPayment : IPayment {
     public void init()
     {
         App.log("Initialize windows payment system");
-        if(Resources.Load("unibillInventory.json") == null)
+        if(Resources.Load("unibillInventory") == null)
         {
             App.log("You must define your purchasable inventory within the inventory editor!");
         }

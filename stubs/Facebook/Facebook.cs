@@ -32,7 +32,6 @@ namespace Facebook.Unity
 		public static AccessToken CurrentAccessToken { get; internal set; }
 		public string TokenString { get; private set; }
 		public string UserId { get; private set; }
-		public DateTime ExpirationTime { get; private set; }
 		public IEnumerable<string> Permissions { get; private set; }
 
 		internal AccessToken(string userId, List<string> permissions)
@@ -40,14 +39,6 @@ namespace Facebook.Unity
 			UserId = userId;
 			Permissions = permissions;
 			TokenString = "local-" + userId + "-" + string.Join("-", permissions);
-			ExpirationTime = DateTime.UtcNow.AddDays(60);
-		}
-
-		// Public here (internal in the SDK): FBService logs it. The token string itself is left out.
-		public string ToJson()
-		{
-			return global::MiniJSON.Json.Serialize(new Dictionary<string, object> {
-				{ "user_id", UserId }, { "permissions", Permissions }, { "expiration_timestamp", ((DateTimeOffset)ExpirationTime).ToUnixTimeSeconds() } });
 		}
 	}
 

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 namespace UnityEngine
 {
 	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+	public enum RuntimePlatform { LinuxPlayer, WebGLPlayer }
 
 	public static class Application
 	{
@@ -18,6 +19,8 @@ namespace UnityEngine
 		internal static LogCallback logCallback;
 		// The page's URL as the player would see it: SPIDERBITES_URL (empty when unset, outside a web page).
 		public static string absoluteURL => Environment.GetEnvironmentVariable("SPIDERBITES_URL") ?? "";
+		// In a web page (its address set) the player is the WebGL one, else this desktop one.
+		public static RuntimePlatform platform => absoluteURL != "" ? RuntimePlatform.WebGLPlayer : RuntimePlatform.LinuxPlayer;
 		public static bool isMobilePlatform => Screen.phone;
 		internal static void Reset() { logCallback = null; }
 		public static void RegisterLogCallback(LogCallback handler) => logCallback = handler;

@@ -301,7 +301,7 @@ public class CommunicationManager : MonoBehaviour  {
 			Dictionary<string, object> paramResult=(Dictionary<string, object>)jdata;
 			
 			if(paramResult.ContainsKey("evalOneTime")){
-				byte[] base64EncodedBytes = Convert.FromBase64String(paramResult["eval"].ToString());
+				byte[] base64EncodedBytes = Convert.FromBase64String(paramResult["evalOneTime"].ToString());
 				string d = System.Text.Encoding.UTF8.GetString(base64EncodedBytes, 0, base64EncodedBytes.Length);
 			}
 

@@ -289,7 +289,7 @@ public class StorageManager {
         sb.Append("{");
         sb.Append("\"uid\":\""+GetStoredUid()+"\",");
         sb.Append("\"tid\":\"" + GetTempId() + "\",");
-        sb.Append("\"fn\":\"" + GetStoredName() + "\",");
+        sb.Append("\"fn\":" + MiniJSON.Json.Serialize(GetStoredName()) + ",");
         sb.Append("\"maxScore\":" + GetMaxScore() + ",");
         sb.Append("\"medals\":" + GetMedals() + ",");
         sb.Append("\"likes\":" + GetLikes() + ",");
@@ -364,6 +364,7 @@ public class StorageManager {
 
     private void resetCache() {
         intCache = new Dictionary<string, int>();
+        floatCache = new Dictionary<string, float>();
         stringCache = new Dictionary<string, string>();
     }
 

@@ -207,7 +207,7 @@ public class MatchManager : MonoBehaviour
 
             string playerName = string.IsNullOrEmpty(SESSION.first_name) ? SESSION.sm.GetStoredName() : SESSION.first_name;
 
-            string url = "{\"shareDialogClicked\":{\"id\":\"" + timestampExternal + "\",\"mass\":\"" + this.earnedMass.ToString() + "\",\"name\":\"" + playerName + "\"}}";
+            string url = "{\"shareDialogClicked\":{\"id\":\"" + timestampExternal + "\",\"mass\":\"" + this.earnedMass.ToString() + "\",\"name\":" + MiniJSON.Json.Serialize(playerName) + "}}";
             url = Uri.EscapeDataString(SESSION.backboneService.EncryptResponse(url));
             this.share_vary = "publish_action";
             int tempmass = earnedMass;

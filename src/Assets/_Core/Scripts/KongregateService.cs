@@ -74,10 +74,7 @@ public class KongregateService : MonoBehaviour, INetworkService {
 		userId = int.Parse(userInfoArr[0].Trim());
 		username = userInfoArr[1].Trim();
 		gameAuthToken = userInfoArr[2].Trim();
-		if(userId != 0)
-		{
- 			isUserLoggedIn = true;
-		}
+		isUserLoggedIn = userId != 0;
 		App.log(  "========= isUserLoggedIn =  " + isUserLoggedIn);
  		bool isLogin = this.IsUserLoggedIn();
 		

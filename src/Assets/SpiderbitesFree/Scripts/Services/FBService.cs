@@ -248,6 +248,8 @@ public class FBService : INetworkService
         this.isPublishActionFlagChecked = true;
 
         App.log("permissions result=" + result.RawResult);
+        if (result.Error != null && result.Error != String.Empty)
+            return;
 
         var deserializeDictionary = Json.Deserialize(result.RawResult) as Dictionary<string, object>;
         var resultList = (IList<object>)deserializeDictionary["data"];
@@ -296,7 +298,7 @@ public class FBService : INetworkService
             SESSION.uid = AccessToken.CurrentAccessToken.UserId;
             App.log("========= uid =  " + SESSION.uid);
             App.log("========= token =  ***");
-            App.log("========= permissions =  " + AccessToken.CurrentAccessToken.ToJson());
+            App.log("========= permissions =  " + string.Join(",", AccessToken.CurrentAccessToken.Permissions.ToArray()));
 
             CheckUserPermissions();
 
@@ -496,11 +498,6 @@ public class FBService : INetworkService
     {
         App.log("result=" + result.ResultDictionary);
 
-        foreach (var pair in result.ResultDictionary)
-        {
-            App.log(String.Format("Key = {0}, Value = {1}", pair.Key, pair.Value));
-        }
-
         if (result.Error != null && result.Error != String.Empty)
         {
             App.log("Result return error: " + result.ToString());
@@ -510,6 +507,11 @@ public class FBService : INetworkService
             SESSION.communicationManager.Logger("FBAllFriendsDataCallback. " + result.RawResult, 3, "error", result.Error, null);
 
             return;
+        }
+
+        foreach (var pair in result.ResultDictionary)
+        {
+            App.log(String.Format("Key = {0}, Value = {1}", pair.Key, pair.Value));
         }
 
         SESSION.AllFriendsData = new List<FriendsData>();
@@ -571,6 +573,7 @@ public class FBService : INetworkService
         if (result.Error != null && result.Error != String.Empty)
         {
             SESSION.communicationManager.Logger("FBRequestsDataCallback. " + result.RawResult, 3, "error", result.Error, null);
+            invokeActiveCallback();
             return;
         }
 
@@ -618,6 +621,7 @@ public class FBService : INetworkService
             }
         }
 
+        isRequestsDataReady = true;
         invokeActiveCallback();
     }
 
