@@ -121,6 +121,23 @@ public class MatchTests {
 	}
 
 	[Fact]
+	public void TopOfTheWinningTeamGetsTheAnnouncedMaxAcid() {
+		Player p = Play("massMatch");
+		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectsOfType<BotManager>().Length > 1, 5));
+		Eat(p, 3);
+		Game.MatchTimeLeft(0);
+		Assert.True(Game.RunUntil(() => SESSION.matchManager.isMatchOver, 10));
+		// five rows, half of them (3) win acid: the top gets the team's max, 3 x the factor
+		Send("Bugsy", 0, 2); Send("Nibbles", 0, 2); Send("Widow", 0, 1); Send("Silky", 0, 1);
+		RunToAwards();
+		string over = Game.Look("MatchOverPanel");
+		int acid = App.param.massMatchAcidForWinnerFactor;
+		Assert.Equal(5, Game.Look("MatchOverPanel/board0").Split("RecordPlate").Length - 1);
+		Assert.Contains("team0AcidAward (0, 0) scale (1, 1) \"+" + 3 * acid + " acid +1 star\"", over);
+		Assert.Contains("personalAcid (0, 0) scale (1, 1) \"+" + 3 * acid + " acid +1 star\"", over);
+	}
+
+	[Fact]
 	public void NoAwardThenPlayAgainThroughTheAdIntoALostMatch() {
 		Play("massMatch");
 		float storeMass = SESSION.sm.GetExtraMass();

@@ -448,7 +448,7 @@ public class MassMatchManager : MatchManager
             earnedMass = awardMass * factorMass;
 
 
-            int placeToBeWinner = awardMass - Mathf.CeilToInt(records.Count * (float)App.param.massMatchPersOfAcidWinners / 100f);
+            int placeToBeWinner = awardMass - records.Count + Mathf.CeilToInt(records.Count * (float)App.param.massMatchPersOfAcidWinners / 100f);
             earnedAcid = 0;
             if (isWin && placeToBeWinner > 0)
             {
