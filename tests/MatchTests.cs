@@ -111,6 +111,12 @@ public class MatchTests {
 		foreach (MatchResultRecordPlate r in GameObject.Find("leaderboard0").GetComponentsInChildren<MatchResultRecordPlate>())
 			if (r.likeButton.gameObject.activeSelf) r.likeButton.onClick.Invoke();
 		Assert.DoesNotContain("likeButton", Game.Look("MatchOverPanel"));
+		// a bot's like for another player is that player's message only; one for the player shows here
+		MatchOverPanelManager panel = UnityEngine.Object.FindObjectOfType<MatchOverPanelManager>();
+		panel.playerLikedPlayer(new MassMatchResultRecord { isPlayer = true, tid = "77", alias = "Rex" }, "Widow");
+		panel.playerLikedPlayer(new MassMatchResultRecord { isPlayer = true, tid = SESSION.sm.GetTempId(), alias = "Tester" }, "Silky");
+		Assert.DoesNotContain("Widow likes Rex", Game.Look("MatchOverPanel/Chat"));
+		Assert.Contains("\"Silky likes Tester\"", Game.Look("MatchOverPanel/Chat"));
 
 		// play again with "select game" on and no ad to show
 		Environment.SetEnvironmentVariable("SPIDERBITES_ADS_NOFILL", "1");

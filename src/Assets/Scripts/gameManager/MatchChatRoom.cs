@@ -20,6 +20,7 @@ public class MatchChatRoom : MonoBehaviour
     public void ChatRPC(Dictionary<string, object> dic)
     {
         ChatRecord cr = new ChatRecord().Deserialize(dic);
+        if ((cr.receiverTID != "0" && cr.receiverTID != SESSION.sm.GetTempId()) || (cr.receiverAlias != string.Empty && cr.receiverAlias != SESSION.alias)) return;
         GameObject TextObject = Instantiate(textTemplatePrefab) as GameObject;
 
         float sc = Screen.width / 800.0f;
