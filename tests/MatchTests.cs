@@ -149,6 +149,7 @@ public class MatchTests {
 		float storeMass = SESSION.sm.GetExtraMass();
 		RunToAwards();
 		Assert.Contains("\"No award this time\"", Game.Look("MatchOverPanel"));
+		Assert.DoesNotContain("team1AcidAward", Game.Look("MatchOverPanel")); // team 1 has no rows: no acid
 		Assert.DoesNotContain("personalMass", Game.Look("MatchOverPanel"));
 		Assert.Equal(storeMass, SESSION.sm.GetExtraMass());
 
@@ -166,10 +167,12 @@ public class MatchTests {
 		Eat(eater, 20);
 		Assert.Equal(3, Team(0));
 		Assert.Equal(20, Team(1));
+		Send("Nibbles", 1, 7); // a row for team 1, which wins acid this time
 		RunToAwards();
 		string over = Game.Look("MatchOverPanel");
 		Assert.Contains("team0Lost", over);
 		Assert.Contains("team1Won", over);
+		Assert.Contains("team1AcidAward (0, 0) scale (1, 1) \"+" + App.param.massMatchAcidForWinnerFactor + " acid +1 star\"", over);
 		Assert.Contains("personalMass (0, 0) scale (1, 1) \"+" + App.param.massMatchMassForLoserFactor + " mass\"", over);
 		Assert.DoesNotContain("personalAcid", over);
 		Assert.Equal(storeMass + App.param.massMatchMassForLoserFactor, SESSION.sm.GetExtraMass());

@@ -98,6 +98,7 @@ public class MatchOverPanelManager : MonoBehaviour {
 		Text massLabel = teamId == 0 ? team0MassAward : team1MassAward;
 		Text acidLabel = teamId == 0 ? team0AcidAward : team1AcidAward;
 		massLabel.text = App.text("mass_award", "num", maxMass.ToString("n0"));
+		acidLabel.gameObject.SetActive(true);
 		if(maxAcid != 0) { 
 			acidLabel.text = App.text("acid_award", "num", maxAcid.ToString("n0")) + " " + App.text("plus_star");
 		}
