@@ -75,6 +75,26 @@ public class CoreTests {
 	}
 
 	[Fact]
+	public void HelpAfterTheIntroHelpGoesBackToTheMenu() {
+		Game.Boot();
+		SESSION.sm.SetCurrentMission(MissionType.amebas1); // past the bootcamp, first game: the intro help
+		Game.Boot(true);
+		Game.Do("click GameKindSelect/Next");
+		Assert.True(Game.RunUntil(() => Game.ShownMenus().Contains("MainMenu") && SESSION.photonManager.Status == connectionStatus.JoinedRoom));
+		Game.Do("click MainMenu/Start");
+		Assert.True(Game.RunUntil(() => Game.ShownMenus().Contains("HelpDialog"), 2));
+		Game.Do("click HelpDialog/Back"); // the intro's Back starts the game
+		Assert.True(Game.RunUntil(() => SESSION.gameManager.player != null, 3));
+		Game.Do("key LeftShift+A+P", "key E");
+		Assert.True(Game.RunUntil(() => Game.ShownMenus().Contains("MainMenu"), 3));
+		Game.Run(0.5f);
+		Game.Do("click MainMenu/Help", "click HelpDialog/Back");
+		Game.Run(0.5f);
+		Assert.Equal(new List<string> { "MainMenu" }, Game.ShownMenus());
+		Assert.True(SESSION.gameManager.player == null);
+	}
+
+	[Fact]
 	public void LockedSpiderCannotBeChosenOpenOneIsStored() {
 		Game.Boot();
 		Game.Do("click Insects/mouseSpider");

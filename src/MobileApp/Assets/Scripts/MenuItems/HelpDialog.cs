@@ -46,6 +46,7 @@ public class HelpDialog : MenuBase {
                 id = HelpKind.move_and_food;
             } else {
                 isBrowsing = true;
+                isIntro = false;
                 id = HelpKind.move_and_food;
             }
         } else {
