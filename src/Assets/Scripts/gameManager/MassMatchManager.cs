@@ -186,15 +186,7 @@ public class MassMatchManager : MatchManager
 
     public int countBotsByTeam(int teamId)
     {
-        int num = 0;
-        foreach (var itm in botScore)
-        {
-            if (botTeam[teamId].Contains(itm.Key))
-            {
-                num++;
-            }
-        }
-        return num;
+        return botTeam[teamId].Count;
     }
 
     public override bool processEventData(int matchEventType, Dictionary<string, object> edata, Dictionary<string, object> matchData)
