@@ -95,8 +95,8 @@ public class SoundManager : MonoBehaviour {
     
     if (ac != null) {
       float volume = (1 / (dist + 1)) * distanceFactor * volumeMultiplier;
-      if (volume > 0.05f && volume < 1) {
-        AudioSource.PlayClipAtPoint(ac, Camera.main.transform.position - pos.normalized * 3f, volume );
+      if (volume > 0.05f && volume <= 1) {
+        AudioSource.PlayClipAtPoint(ac, Camera.main.transform.position + v.normalized * 3f, volume );
       }
     } 
   }
