@@ -22,6 +22,7 @@ public class SideMessageBox : MenuBase
         if (messageTemplate)
         {
             gameObject.SetActive(true);
+            StopAllCoroutines();
             StartCoroutine("showAnim");
             messageTemplate.gameObject.SetActive(true);
             messageTemplate.SetText(message.text);
