@@ -135,11 +135,12 @@ public class MatchOverPanelManager : MonoBehaviour {
 		winners.Add(new Vector2(authorTeam, botNum));
 		MassMatchResultRecord authorRec = getRecordByIndex(authorTeam, botNum, true);
 		if (authorRec != null) {
+			winners[0] = new Vector2(authorTeam, leadRecords[authorTeam].IndexOf(authorRec));
 			int maxAttepts = 20;
 			while (winners.Count < 4) {
 				Vector2 vec = new Vector2(UnityEngine.Random.Range(0, 2),
 						UnityEngine.Random.Range(0, 5));
-				if (winners[0].x != vec.x || winners[0].y != vec.y) {
+				if (!winners.Contains(vec)) {
 					winners.Add(vec);
 				}
 				if (maxAttepts-- < 0) {
