@@ -99,6 +99,20 @@ public class PhotonTests {
 	}
 
 	[Fact]
+	public void ASceneObjectPassedToThisClientIsItsToUpdate() {
+		BootPastBootcamp();
+		ChooseKind("longGame");
+		Assert.True(InRoom());
+		GameObject go = PhotonNetwork.InstantiateSceneObject("Gate", Vector3.zero, Quaternion.identity, 0, null);
+		PhotonView view = go.GetComponent<PhotonView>();
+		view.ownerId = PhotonNetwork.player.ID + 1; // held by the master, another client
+		Game.Run(0.5f);
+		Assert.False(go.GetComponent<Gate>().IsMaster());
+		view.ownerId = 0; // that master left: the scene object is this client's
+		Assert.True(go.GetComponent<Gate>().IsMaster());
+	}
+
+	[Fact]
 	public void OfflineModeCreatesRoomAtOnce() {
 		BootPastBootcamp();
 		GameLoader loader = UnityEngine.Object.FindObjectOfType<GameLoader>();

@@ -49,8 +49,8 @@ public class NetworkObject : MonoBehaviour {
 						_isMaster = true;
 						_isMasterSet = true;
 					}else {
+						// not kept: the view passes to another client when the master leaves
 						_isMaster = GetComponentPhotonView().isMine;
-						_isMasterSet = true;
 					}
 				}
 				return _isMaster; 
