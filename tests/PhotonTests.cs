@@ -46,6 +46,12 @@ public class PhotonTests {
 		Assert.Equal((int)GameKind.simpleLongRun, PhotonNetwork.room.customProperties["gameType"]);
 		Game.Run(0.1f);
 		Assert.Single(pm.GetComponentsInChildren<ClientProfile>());
+
+		// no profile is a server app's: this client has no share of what the servers make
+		pm.GetComponentInChildren<ClientProfile>().isserv = false;
+		Game.Run(SESSION.reportingPeriod + 0.5f);
+		Assert.Equal(0, World.ServerTotal);
+		Assert.Equal(0f, World.genPartPers);
 	}
 
 	[Fact]

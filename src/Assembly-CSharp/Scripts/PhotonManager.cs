@@ -105,7 +105,7 @@ public class PhotonManager : Photon.MonoBehaviour {
 										isHostTick = cp.ticks;
 								}
 
-								World.genPartPers = myValue / totalValue * 100;
+								World.genPartPers = (totalValue > 0f) ? myValue / totalValue * 100 : 0f;
 								World.ServerTotal = serverTotal;
 						}
 				} else {
