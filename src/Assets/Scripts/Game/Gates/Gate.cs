@@ -375,7 +375,7 @@ public class Gate : NetworkObject
         {
             if (currentOwnerAmount + App.param.deltaToOwn <= GetContributionByActorId(ownerId))
             {
-                takeOwnership(ownerId, alias, mass);
+                takeOwnership(ownerId, alias, GetContributionByActorId(ownerId));
             }            
         }
         else
