@@ -152,7 +152,7 @@ public class Gate : NetworkObject
 
     private void onSupremeAmebaDead(int ownerId)
     {
-        if (currentOwnerId == ownerId && donors.ContainsKey(ownerId))
+        if (currentOwnerId == ownerId || donors.ContainsKey(ownerId))
         {
             if (isMaster)
             {
@@ -338,7 +338,7 @@ public class Gate : NetworkObject
 
     private void takeOwnership(int ownerId, string alias, int mass)
     {
-        int oldId = prevCurrentOwnerId;
+        int oldId = currentOwnerId;
         
         currentOwnerAmount = mass;
         currentOwnerName = alias;
