@@ -77,6 +77,7 @@ public class BotManager : SupremeAmeba {
             int amountToOwn = gate.GetAmountToOwnByActorId(GetOwnerId());
             if (amountToOwn == 0) {
                 resetGateCapturing();
+                return;
             }
 
             int mass = Mathf.RoundToInt(GetMass())/2;
@@ -238,6 +239,7 @@ public class BotManager : SupremeAmeba {
                 StartCoroutine("defenceReloading");
             } else if (UnityEngine.Random.Range(0f, 15f) < 1) {
                 Split(true);
+                isDefensing = true;
                 StartCoroutine("defenceReloading");
             }
         }
