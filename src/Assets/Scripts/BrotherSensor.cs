@@ -8,7 +8,7 @@ public class BrotherSensor : MonoBehaviour {
     List<SupremeAmeba> inContact = new List<SupremeAmeba>();
 
 
-    void onStart() {
+    void Start() {
         if (!self.IsMaster()) gameObject.SetActive(false);
     }
 
