@@ -25,7 +25,7 @@ public class CoreSupervisor : MonoBehaviour {
 
             currentMass = mass;
             int count = Mathf.CeilToInt(mass / (100));
-            if (mass < 100) continue;
+            if (mass < 100 && transform.childCount <= count) continue; // no new core below 100, but the surplus goes
 
 
             cores.Clear();
