@@ -65,12 +65,6 @@ public class GameManager : MonoBehaviour {
 	}
 
 	void FixedUpdate() {
-		float mw = Input.GetAxis("Mouse ScrollWheel");
-		if (mw != 0) {
-			SESSION.customZoom = Mathf.Clamp(SESSION.customZoom + mw / 10, 0.5f, 1.5f);
-			SESSION.zoom = SESSION.customZoom * SESSION.deviceZoom;
-		}
-		
 		if (prevScreenWidth != Screen.width || prevScreenHight != Screen.height) {
 			if (Screen.dpi != 0) {
 				float ss = GameUtils.ScreenSize();
@@ -83,6 +77,12 @@ public class GameManager : MonoBehaviour {
 	}
 	
 	void Update() {
+		float mw = Input.GetAxis("Mouse ScrollWheel");
+		if (mw != 0) {
+			SESSION.customZoom = Mathf.Clamp(SESSION.customZoom + mw / 10, 0.5f, 1.5f);
+			SESSION.zoom = SESSION.customZoom * SESSION.deviceZoom;
+		}
+		
 		if (Input.GetKey(KeyCode.LeftShift) && Input.GetKey(KeyCode.A) && Input.GetKey(KeyCode.P)) {
 			SESSION.isAdmin = true;
 			App.log("Admin status: "+SESSION.isAdmin);
