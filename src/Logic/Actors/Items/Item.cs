@@ -363,7 +363,7 @@ public class Item : NetworkObject {
 					accumLost += (mass / 10000f) * 50f * Time.deltaTime;
 					if (accumLost > 1) {
 						AddMass ( -1);
-						accumLost = 1 - accumLost;
+						accumLost -= 1;
 
 						updateSize ();
 					}
