@@ -115,6 +115,7 @@ public class PhotonTests {
 		Game.Run(0.5f);
 		Assert.False(go.GetComponent<Gate>().IsMaster());
 		view.ownerId = 0; // that master left: the scene object is this client's
+		Engine.Broadcast("OnMasterClientSwitched", PhotonNetwork.player);
 		Assert.True(go.GetComponent<Gate>().IsMaster());
 	}
 

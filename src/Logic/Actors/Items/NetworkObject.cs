@@ -49,12 +49,17 @@ public class NetworkObject : MonoBehaviour {
 						_isMaster = true;
 						_isMasterSet = true;
 					}else {
-						// not kept: the view passes to another client when the master leaves
 						_isMaster = GetComponentPhotonView().isMine;
+						_isMasterSet = true;
 					}
 				}
 				return _isMaster; 
 			}
+		}
+
+		// PUN: the master left, so its scene objects' views pass to the new master
+		void OnMasterClientSwitched(PhotonPlayer newMasterClient) {
+			_isMasterSet = false;
 		}
 
 		 protected virtual void Awake(){
