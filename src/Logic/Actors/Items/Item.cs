@@ -551,14 +551,14 @@ public class Item : NetworkObject {
 		protected virtual Vector3 predictPosition(float stepsForward = 1) {
 			float currentMass = GetMidMassOfClaster();
 			Vector3 position = transformObject.position;
-			Vector2 foter = currentDirection * stepsForward;
-			foter += getAndResetImpulse();
-			if (stepsForward == 1 && foter != Vector2.zero) {
-				headDirection = foter;
+			Vector2 movement = currentDirection * stepsForward;
+			movement += getAndResetImpulse();
+			if (stepsForward == 1 && movement != Vector2.zero) {
+				headDirection = movement;
 			}
 			float currentSpeed = App.param.speedCurve.Evaluate(currentMass);
-			position.x += Time.deltaTime * 50 * foter.x / currentSpeed;
-			position.y += Time.deltaTime * 50 * foter.y / currentSpeed;
+			position.x += Time.deltaTime * 50 * movement.x / currentSpeed;
+			position.y += Time.deltaTime * 50 * movement.y / currentSpeed;
 			float border = GetRadius () * 0.9f;
 			position.x = Mathf.Clamp (position.x, World.minX + border, World.maxX - border);
 			position.y = Mathf.Clamp (position.y, World.minY + border, World.maxY - border);		
