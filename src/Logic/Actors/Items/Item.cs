@@ -81,11 +81,11 @@ public class Item : NetworkObject {
 			updateSize ();
 		}
 
-		protected virtual void changeVisibility(bool iv){
+		protected virtual void changeVisibility(bool visible){
 			if (PhysicBody != null) {
-				PhysicBody.SetActive (iv);
+				PhysicBody.SetActive (visible);
 			}
-			if (iv) {
+			if (visible) {
 				foreach (GameObject bodyRenderer in BodyRenderers) {
 					if(bodyRenderer != null) {
 						bodyRenderer.SetActive(true);
@@ -99,7 +99,7 @@ public class Item : NetworkObject {
 					}
 				}
 			}
-			isVisibleOnScreen = iv;
+			isVisibleOnScreen = visible;
 		}
 	
 		public AcidContainer GetComponentAcidContainer() {
