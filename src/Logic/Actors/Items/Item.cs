@@ -606,9 +606,9 @@ public class Item : NetworkObject {
 			}
 			
 			
-			int opc = (IsProtected ? 1 : 0);
-			if (prevIsProtected != opc || isFullUpdate) {
-				prevIsProtected = opc;
+			int iProtected = (IsProtected ? 1 : 0);
+			if (prevIsProtected != iProtected || isFullUpdate) {
+				prevIsProtected = iProtected;
 				dic.Add("isP", IsProtected);
 			}
 			
