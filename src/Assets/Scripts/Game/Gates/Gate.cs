@@ -211,8 +211,8 @@ public class Gate : NetworkObject
     {
         var person = SESSION.gameManager.player;
 
-        // cancel means difference amount between attempting action and needed minimum gift of current gate weight
-        int cancel;
+        // amountToOwn means difference amount between attempting action and needed minimum gift of current gate weight
+        int amountToOwn;
 
         if (person != null)
         {
@@ -220,13 +220,13 @@ public class Gate : NetworkObject
 
             // person is ONWER at the moment
             if (ownerId == currentOwnerId)
-                cancel = -1;
+                amountToOwn = -1;
             else
-                cancel = currentOwnerAmount + App.param.deltaToOwn - GetContributionByActorId(ownerId);
+                amountToOwn = currentOwnerAmount + App.param.deltaToOwn - GetContributionByActorId(ownerId);
 
             // show amount needed to reach weight
-            if (cancel > 0)
-                amountToOwnLabel.text = string.Empty + cancel;
+            if (amountToOwn > 0)
+                amountToOwnLabel.text = string.Empty + amountToOwn;
             else
                 amountToOwnLabel.text = string.Empty;
         }
@@ -240,7 +240,7 @@ public class Gate : NetworkObject
         if (person != null)
         {
             var ownerId = person.GetOwnerId();
-            cancel = currentOwnerAmount + App.param.deltaToOwn - GetContributionByActorId(ownerId);
+            amountToOwn = currentOwnerAmount + App.param.deltaToOwn - GetContributionByActorId(ownerId);
 
             // player if OWNER
             if (currentOwnerId == person.GetOwnerId())
@@ -254,14 +254,14 @@ public class Gate : NetworkObject
             {
                 ring.color = new Color(0f, 0.7f, 1f);
                 text1.text = App.text("gate_owned_by_others", "name", currentOwnerName);
-                text2.text = App.text("gate_need_to_feed", "mass", cancel.ToString());
+                text2.text = App.text("gate_need_to_feed", "mass", amountToOwn.ToString());
             }
             // nobody is owner
             else
             {
                 ring.color = new Color(0.7f, 0.7f, 0.7f);
                 text1.text = App.text("gate_free");
-                text2.text = App.text("gate_need_to_feed", "mass", cancel.ToString());
+                text2.text = App.text("gate_need_to_feed", "mass", amountToOwn.ToString());
             }
         }
         else
