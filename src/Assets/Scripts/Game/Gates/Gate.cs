@@ -284,7 +284,6 @@ public class Gate : NetworkObject
 
     public int GetContributionByActorId(int id)
     {
-        int amount = 0;
         foreach (KeyValuePair<int, int> pair in donors)
         {
             if (pair.Key == id)
