@@ -98,7 +98,7 @@ public class DeathmatchSupervisor : MonoBehaviour
                                                                                { "mass", Mathf.RoundToInt(small.GetMass()) }};
         if (matchProfile != null)
         {
-            matchProfile.processEventData(0, matchData);
+            matchProfile.processEventData((int)MatchEventType.eatEvent, matchData);
         }
 
         SESSION.matchManager.confirmEatingLocal(big, small);
