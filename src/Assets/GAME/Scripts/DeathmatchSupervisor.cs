@@ -121,8 +121,7 @@ public class DeathmatchSupervisor : MonoBehaviour
                 }
             }
 
-            GameObject mprofileObj = matchProfileGO;
-            matchProfile = mprofileObj.GetComponent<MatchProfile>();
+            matchProfile = matchProfileGO.GetComponent<MatchProfile>();
 
             matchProfile.StartMatch();
 
