@@ -67,7 +67,7 @@ public class PostMatchDialog : MenuBase
         string title = App.text("share_dialog_massMatch_results_title", "name", fbPersonAppInfo);
 
         int yourMass = mass;
-        int yourStars = acid;
+        int yourAcid = acid;
         int starsCount = (acid == 0) ? 0 : 1;
         string starsText = (starsCount == 1) ? starsCount + " star" : starsCount + " stars";
 
@@ -75,7 +75,7 @@ public class PostMatchDialog : MenuBase
                                                                                             { 
                                                                                                 { "name"     , fbPersonAppInfo }, 
                                                                                                 { "num_mass" , yourMass.ToString() },
-                                                                                                { "num_acid" , yourStars.ToString() }, 
+                                                                                                { "num_acid" , yourAcid.ToString() }, 
                                                                                                 { "stars"    , starsText }
                                                                                             });
 
