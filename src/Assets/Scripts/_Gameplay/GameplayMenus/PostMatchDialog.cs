@@ -56,7 +56,7 @@ public class PostMatchDialog : MenuBase
         Dictionary<string, string> pickRandomPictureFromThis = App.param.misteryGiftFeedPic;
         string picture_vary_key = GameUtils.RandomKeyInDictionary<string, string>(pickRandomPictureFromThis);
         string picture = pickRandomPictureFromThis[picture_vary_key];
-        shareDialogTimeStamp = DateTime.Now.Ticks / (long)10000;
+        shareDialogTimeStamp = DateTime.Now.Ticks / 10000;
         string shareDialogClickedDataTimestamp = shareDialogTimeStamp.ToString();
         share_vary = picture_vary_key;
 
