@@ -245,10 +245,10 @@ public class MatchOverPanelManager : MonoBehaviour {
 		Transform lea = teamId == 0 ? leaderboard0 : leaderboard1;
 		GameUtils.DestroyChildren(lea);
 		foreach (MassMatchResultRecord rec in records) {
-			GameObject recora = (GameObject) Instantiate(recordPlatePrefab);
-			recora.SetActive(true);
-			recora.GetComponent<MatchResultRecordPlate>().SetUpData(this, rec);
-			recora.transform.SetParent(lea);
+			GameObject recordPlate = (GameObject) Instantiate(recordPlatePrefab);
+			recordPlate.SetActive(true);
+			recordPlate.GetComponent<MatchResultRecordPlate>().SetUpData(this, rec);
+			recordPlate.transform.SetParent(lea);
 		}
 		lea.GetComponent<RectTransform>().anchoredPosition = (Vector2)lea.parent.GetComponent<ScrollRect>().transform.InverseTransformPoint(lea.position)
 	                            												- (Vector2)lea.parent.GetComponent<ScrollRect>().transform.InverseTransformPoint(lea.position);
