@@ -110,12 +110,12 @@ public class LeaderBoard : MonoBehaviour {
     
     Vector2 dir = (item.transform.position - pl.transform.position).normalized;
     
-    float dot = Vector2.Angle( new Vector2( dir.x, dir.y ), new Vector2(0,1) );
+    float angle = Vector2.Angle( new Vector2( dir.x, dir.y ), new Vector2(0,1) );
     Vector3 cross = Vector3.Cross( new Vector2( dir.x , dir.y ) , new Vector2(0,1));
     if (cross.z > 0) {
-      dot = 360- dot;
+      angle = 360- angle;
     }
     
-    return dot + 90f;
+    return angle + 90f;
   }
 }
