@@ -33,17 +33,17 @@ public class SelectGameKind : MenuBase
             StartCoroutine("FbButtonWatcher");
         }
 
-        bool flag = false == bonusIsShownAlready;
-        if (flag)
+        bool bonusDue = false == bonusIsShownAlready;
+        if (bonusDue)
         {
-            flag = SESSION.isFBCanvas && SESSION.sm.GetStoredUid() != "0";
+            bonusDue = SESSION.isFBCanvas && SESSION.sm.GetStoredUid() != "0";
         }
-        if (flag)
+        if (bonusDue)
         {
             DateTime nbDate = SESSION.sm.GetNextBonusDate();
-            flag = DateTime.Now > nbDate;
+            bonusDue = DateTime.Now > nbDate;
         }
-        if (flag)
+        if (bonusDue)
         {
             showNextAndSpin(false);
             StartCoroutine("waitForConfig");
