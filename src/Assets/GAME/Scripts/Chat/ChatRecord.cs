@@ -12,10 +12,9 @@ public class ChatRecord {
 	}
 	
 	public Dictionary<string, object> Serialize() {
-		Dictionary<string, object> res = new Dictionary<string, object> {{ "stid", senderTID }, { "salias", senderAlias },
+		return new Dictionary<string, object> {{ "stid", senderTID }, { "salias", senderAlias },
 																                                { "rtid", receiverTID }, { "ralias", receiverAlias },
 																				                { "text", text }, { "sm", isSystemMessage }};
-		return res;
 	}
 	
 	public ChatRecord Deserialize(Dictionary<string, object> dic) {
