@@ -68,8 +68,8 @@ public class BloodSpot:NetworkObject {
 
     public override bool sendNetworkData(Dictionary<string, object> dic, bool isFullUpdate = false, PhotonPlayer photonPlayer = null) {
 
-        if (prevColor != (string)spotColor || isFullUpdate) {
-            prevColor = (string)spotColor;
+        if (prevColor != spotColor || isFullUpdate) {
+            prevColor = spotColor;
             dic.Add("sc", spotColor);
         }
         if (prevMass != mass || isFullUpdate) {
