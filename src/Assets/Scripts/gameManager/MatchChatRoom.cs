@@ -93,7 +93,7 @@ public class MatchChatRoom : MonoBehaviour
         if (Event.current.type == EventType.KeyDown)
         {
 
-            if ((int)Event.current.keyCode == 271 || Event.current.keyCode == KeyCode.Return)
+            if (Event.current.keyCode == KeyCode.KeypadEnter || Event.current.keyCode == KeyCode.Return)
             {
                 if (!string.IsNullOrEmpty(this.inputLine))
                 {
