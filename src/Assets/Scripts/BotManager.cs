@@ -219,8 +219,8 @@ public class BotManager : SupremeAmeba {
     bool isSuitableForSplitAttach(Item ta) {
         if (GetMass() < App.param.minSplittableAmebaWeight) return false;
         if (CountBrothers() > 3) return false;
-        float krat = GetRadius() / ta.GetRadius();
-        if (krat < 2 || krat > 5) return false;
+        float sizeRatio = GetRadius() / ta.GetRadius();
+        if (sizeRatio < 2 || sizeRatio > 5) return false;
         if (UnityEngine.Random.Range(1, 4) > 1) return false;
         
         return true;
