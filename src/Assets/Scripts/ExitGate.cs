@@ -57,13 +57,13 @@ public class ExitGate : MonoBehaviour {
 		while(true){
 			panelTransform.gameObject.SetActive(SESSION.matchManager.isHasMissionExit());
 			if(SESSION.gameManager.player!=null){
-				float cm=SESSION.gameManager.player.GetMaxMassOfClaster(false);
-				float nn=GameUtils.calcMassToExit (cm);
-				float nx=GameUtils.calcNextMassToExit(cm);
-				saveMoreMessage.gameObject.SetActive(nn!=nx);
-				saveNowMessage.text=App.text("exit_you_save_now","mass",nn.ToString());
-				saveMoreMessage.text=App.text("exit_you_save_more","mass",nx.ToString());
-				float sc=Mathf.Clamp(Mathf.Log10(cm)/1.5f-1f,0.3f,2.5f);
+				float maxMass=SESSION.gameManager.player.GetMaxMassOfClaster(false);
+				float massToExit=GameUtils.calcMassToExit (maxMass);
+				float nextMassToExit=GameUtils.calcNextMassToExit(maxMass);
+				saveMoreMessage.gameObject.SetActive(massToExit!=nextMassToExit);
+				saveNowMessage.text=App.text("exit_you_save_now","mass",massToExit.ToString());
+				saveMoreMessage.text=App.text("exit_you_save_more","mass",nextMassToExit.ToString());
+				float sc=Mathf.Clamp(Mathf.Log10(maxMass)/1.5f-1f,0.3f,2.5f);
 				transform.localScale=new Vector3(sc,sc,1);
 			}
 			yield return new WaitForSeconds(1);
