@@ -103,8 +103,8 @@ public class MassMatchManager : MatchManager
 
         if (prevTimeLeft > -1)
         {
-            float ww = App.param.finalWorldSqueeze + (prevTimeLeft / (float)getInitTimeLeft()) * (100 - App.param.finalWorldSqueeze);
-            World.SetWorldSize(App.param.massMatchWorldWidth * ww / 100, App.param.massMatchWorldHeight * ww / 100);
+            float worldSizePercent = App.param.finalWorldSqueeze + (prevTimeLeft / (float)getInitTimeLeft()) * (100 - App.param.finalWorldSqueeze);
+            World.SetWorldSize(App.param.massMatchWorldWidth * worldSizePercent / 100, App.param.massMatchWorldHeight * worldSizePercent / 100);
         }
 
     }
