@@ -26,17 +26,17 @@ public class MatchChatRoom : MonoBehaviour
         float sc = Screen.width / 800.0f;
         TextObject.transform.localScale = new Vector3(sc, sc, 1);
         TextObject.transform.SetParent(charContent.transform);
-        string slist = string.IsNullOrEmpty(cr.senderAlias) ? string.Empty : "<color=green>" + cr.senderAlias + "</color>: ";
-        slist = slist + cr.text;
+        string chatLine = string.IsNullOrEmpty(cr.senderAlias) ? string.Empty : "<color=green>" + cr.senderAlias + "</color>: ";
+        chatLine = chatLine + cr.text;
         if (cr.isSystemMessage)
         {
-            slist = "<color=#25547f>" + slist + "</color>";
+            chatLine = "<color=#25547f>" + chatLine + "</color>";
         }
-        TextObject.GetComponent<Text>().text = slist;
+        TextObject.GetComponent<Text>().text = chatLine;
         gameObject.GetComponentInChildren<ScrollRect>().GetComponent<ScrollRect>().verticalNormalizedPosition = 0;
         if (PhotonNetwork.isMasterClient)
         {
-            SESSION.communicationManager.Logger("Chat: " + slist, (int)DebugLevels.FOR_DEVELOPMENT, "log", string.Empty, null);
+            SESSION.communicationManager.Logger("Chat: " + chatLine, (int)DebugLevels.FOR_DEVELOPMENT, "log", string.Empty, null);
         }
     }
 
