@@ -547,13 +547,13 @@ public class GameManager : MonoBehaviour {
 		if (small.GetCoverId() != big.GetCoverId()) {
 			return;
 		}
-		float danger = small.mass;
+		float eatenMass = small.mass;
 		if (small is Player && big is SupremeAmeba) {
 			int viewId = ((SupremeAmeba)big).GetViewId();
 			((Player)small).EatMe(viewId, big.transformObject.position, small.transformObject.position, false);
 		} else {
 			small.EatMe(0, new Vector3(), new Vector3(), false);
-			big.AddMass(danger, false);
+			big.AddMass(eatenMass, false);
 			if (SESSION.deathmatchSupervisor != null) {
 				SESSION.deathmatchSupervisor.ConfirmedEating(big, small);
 			}
