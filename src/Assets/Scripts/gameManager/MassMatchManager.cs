@@ -377,23 +377,23 @@ public class MassMatchManager : MatchManager
     {
         yield return null;
         int size0 = 0, size1 = 0;
-        int sflag = 0;
-        while (sflag < 6)
+        int unchangedChecks = 0;
+        while (unchangedChecks < 6)
         {
             if (size0 != finalTeam0.Count)
             {
                 size0 = finalTeam0.Count;
-                sflag = 0;
+                unchangedChecks = 0;
                 matchOverPanel.UpdateTableRecords(finalTeam0, 0);
             }
             if (size1 != finalTeam1.Count)
             {
                 size1 = finalTeam1.Count;
                 matchOverPanel.UpdateTableRecords(finalTeam1, 1);
-                sflag = 0;
+                unchangedChecks = 0;
             }
             yield return new WaitForSeconds(0.5f);
-            sflag++;
+            unchangedChecks++;
         }
         int score0 = (int)matchData["t0"];
         int score1 = (int)matchData["t1"];
