@@ -524,8 +524,8 @@ public class GameManager : MonoBehaviour {
 		}
 		
 		int forecastTotalInRoom = World.ServerTotal;
-		int prevTotal = App.param.maxPlayersInRoom - (World.playersTotal + World.BotsTotal);
-		if (prevTotal < 1) {
+		int freePlaces = App.param.maxPlayersInRoom - (World.playersTotal + World.BotsTotal);
+		if (freePlaces < 1) {
 			return false;
 		}
 		
