@@ -40,7 +40,7 @@ public class HeadFollower : MonoBehaviour {
 		myprevPosition = transform.parent.transform.position;
 		transform.parent.transform.position = newPosition;
 		float h = heightScale * Mathf.PerlinNoise((Time.time + xTimeShift) * xScale, 0.4f);
-		float r = Mathf.Sin((Time.time - rTimeShift) / 5) * 360;
+		float r = Mathf.Sin((Time.time - rTimeShift) / 5) * rotScale;
 		Vector3 lp = transform.localPosition;
 		lp.y = (h - 0.5f) * maxShift;
 		transform.parent.transform.eulerAngles = new Vector3(0, 0, r);
