@@ -199,9 +199,9 @@ public class FBService : INetworkService
             else if (dict.TryGetValue("request", out obj))
             {
                 App.log("Request sent");
-                object obj2;
-                dict.TryGetValue("to", out obj2);
-                SESSION.communicationManager.Logger("Player sent " + type + " request  to " + ((List<object>)obj2).Count.ToString() + " friends", 2, "log", String.Empty, null);
+                object recipients;
+                dict.TryGetValue("to", out recipients);
+                SESSION.communicationManager.Logger("Player sent " + type + " request  to " + ((List<object>)recipients).Count.ToString() + " friends", 2, "log", String.Empty, null);
             }
         }
 
