@@ -255,9 +255,9 @@ public class FBService : INetworkService
         var resultList = (IList<object>)deserializeDictionary["data"];
 
         this.isPublishActionGiven = false;
-        foreach (Dictionary<string, object> result1 in resultList)
+        foreach (Dictionary<string, object> permission in resultList)
         {
-            if (result1["permission"].ToString().Contains("publish_actions") && result1["status"].ToString().Contains("granted"))
+            if (permission["permission"].ToString().Contains("publish_actions") && permission["status"].ToString().Contains("granted"))
             {
 
                 this.isPublishActionGiven = true;
