@@ -478,14 +478,14 @@ public class FBService : INetworkService
 
         SESSION.friendsData = new List<FriendsData>();
 
-        foreach (Dictionary<string, object> result1 in resultList)
+        foreach (Dictionary<string, object> friendEntry in resultList)
         {
             SESSION.friendsData.Add(new FriendsData()
             {
-                first_name = result1["first_name"].ToString(),
+                first_name = friendEntry["first_name"].ToString(),
                 isPlayer = true,
-                uid = result1["id"].ToString(),
-                picture_url = FBUtil.DeserializePictureURLObject(result1["picture"])
+                uid = friendEntry["id"].ToString(),
+                picture_url = FBUtil.DeserializePictureURLObject(friendEntry["picture"])
             });
 
         }
