@@ -582,10 +582,10 @@ public class FBService : INetworkService
 
         foreach (var bdResp in listData)
         {
-            Dictionary<string, object> bDresDic = (Dictionary<string, object>)bdResp;
-            string reqid = (string)bDresDic["id"];
+            Dictionary<string, object> request = (Dictionary<string, object>)bdResp;
+            string reqid = (string)request["id"];
 
-            Dictionary<string, object> dataValue = Json.Deserialize((string)bDresDic["data"]) as Dictionary<string, object>;
+            Dictionary<string, object> dataValue = Json.Deserialize((string)request["data"]) as Dictionary<string, object>;
             if (dataValue == null)
                 continue;
 
