@@ -580,9 +580,9 @@ public class FBService : INetworkService
         var deserializedDict = Json.Deserialize(result.RawResult) as Dictionary<string, object>;
         var listData = (List<object>)deserializedDict["data"];
 
-        foreach (var bdResp in listData)
+        foreach (var entry in listData)
         {
-            Dictionary<string, object> request = (Dictionary<string, object>)bdResp;
+            Dictionary<string, object> request = (Dictionary<string, object>)entry;
             string reqid = (string)request["id"];
 
             Dictionary<string, object> dataValue = Json.Deserialize((string)request["data"]) as Dictionary<string, object>;
