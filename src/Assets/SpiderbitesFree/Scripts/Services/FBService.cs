@@ -160,8 +160,7 @@ public class FBService : INetworkService
 
     public string GetProfilePicURL(string uid, int size)
     {
-        string url = FBUtil.GetPictureURL(uid, size, size);
-        return url;
+        return FBUtil.GetPictureURL(uid, size, size);
     }
 
     #endregion
