@@ -372,7 +372,7 @@ public class StorageManager {
         if (!intCache.ContainsKey(key)) {
             intCache.Add(key, PlayerPrefs.GetInt(key));
         }
-        return (int)intCache[key];
+        return intCache[key];
     }
 
     private void setIntVal(string key, int value) {
@@ -393,7 +393,7 @@ public class StorageManager {
         if (!floatCache.ContainsKey(key)) {
             floatCache.Add(key, PlayerPrefs.GetFloat(key));
         }
-        return (float)floatCache[key];
+        return floatCache[key];
     }
 
     private void setFloatVal(string key, float value) {
