@@ -17,8 +17,7 @@ public class StorageManager {
     }
 
     public float GetExtraMass() {
-        float val = getFloatVal("extraMass");
-        return val;
+        return getFloatVal("extraMass");
     }
 
     public void SetExtraMass(float val) {
@@ -27,8 +26,7 @@ public class StorageManager {
     }
 
     public float GetAcid() {
-        float acid = getFloatVal("acid");
-        return acid;
+        return getFloatVal("acid");
     }
 
     public void SetAcid(float val) {
@@ -38,8 +36,7 @@ public class StorageManager {
     }
 
     public int GetMedals() {
-        int val = getIntVal("medals");
-        return val;
+        return getIntVal("medals");
 
     }
 
@@ -48,8 +45,7 @@ public class StorageManager {
     }
     
     public InsectType GetInsectType() {
-        int val = getIntVal("insectType");
-        return (InsectType)val;
+        return (InsectType)getIntVal("insectType");
 
     }
     public void SetInsectType(InsectType type) {
@@ -57,8 +53,7 @@ public class StorageManager {
     }
 
     public int GetLikes() {
-        int val = getIntVal("likes");
-        return val;        
+        return getIntVal("likes");        
         
     }
     public void SetLikes(int val) {
@@ -66,8 +61,7 @@ public class StorageManager {
     }
 
     public int GetGatesTotal() {
-        int val = getIntVal("gatesTotal");
-        return val;
+        return getIntVal("gatesTotal");
 
     }
     public void SetGatesTotal(int val) {
@@ -79,8 +73,7 @@ public class StorageManager {
     
 
     public int GetStars() {
-        int val = getIntVal("stars");
-        return val;
+        return getIntVal("stars");
         
     }
     public void SetStars(int val) {
@@ -88,8 +81,7 @@ public class StorageManager {
     }
 
     public MissionType GetCurrentMission() {
-        int val = getIntVal("mission");
-        return (MissionType)val;
+        return (MissionType)getIntVal("mission");
     }
 
     public void SetCurrentMission(MissionType cm) {
@@ -97,8 +89,7 @@ public class StorageManager {
     }
 
     public HelpKind GetCurrentHelpId() {
-        int val = getIntVal("helpId");
-        return (HelpKind)val;
+        return (HelpKind)getIntVal("helpId");
     }
 
     public void SetCurrentHelpId(HelpKind cm) {
@@ -106,8 +97,7 @@ public class StorageManager {
     }
 
     public GameKind GetGameKind() {
-        int val = getIntVal("gkind");
-        return (GameKind)val;
+        return (GameKind)getIntVal("gkind");
     }
 
     public void SetGameKind(GameKind gk) {
@@ -175,8 +165,7 @@ public class StorageManager {
         string key = "c_" + name;
         float x = getFloatVal(key+"_x");
         float y = getFloatVal(key+"_y");
-        Vector2 vect = new Vector2(x, y);
-        return vect;
+        return new Vector2(x, y);
     }
 
     public void SetControlPosition(string name, Vector2 pos) {
@@ -277,8 +266,7 @@ public class StorageManager {
         setStringVal("bonusId", id, true);
     }
     public string GetBonusId() {
-        string bonusId = getStringVal("bonusId");
-        return bonusId;
+        return getStringVal("bonusId");
     }
     public void ResetBonusId() {
         resetStringVal("bonusId");
