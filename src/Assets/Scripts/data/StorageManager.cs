@@ -105,8 +105,7 @@ public class StorageManager {
     }
 
     public void SetLastDailyVisit(DateTime dt) {
-        string dts = dt.ToString();
-        setStringVal("lastDailyVisit", dts, true);
+        setStringVal("lastDailyVisit", dt.ToString(), true);
     }
     public DateTime GetLastDailyVisit() {
         string dt = getStringVal("lastDailyVisit");
@@ -119,8 +118,7 @@ public class StorageManager {
     }
 
     public void SetNextBonusDate(DateTime dt) {
-        string dts = dt.ToString();
-        setStringVal("nextBonusDate", dts, true);
+        setStringVal("nextBonusDate", dt.ToString(), true);
     }
     public DateTime GetNextBonusDate() {
         string dt = getStringVal("nextBonusDate");
@@ -133,8 +131,7 @@ public class StorageManager {
     }
 
     public void SetAskedForPublishActionDate(DateTime dt) {
-        string dts = dt.ToString();
-        setStringVal("nextAsk4PublishDate", dts, true);
+        setStringVal("nextAsk4PublishDate", dt.ToString(), true);
     }
     public DateTime GetAskedForPublishActionDate() {
         string dt = getStringVal("nextAsk4PublishDate");
@@ -147,8 +144,7 @@ public class StorageManager {
     }
 
     public void SetLastInviteDate(DateTime dt) {
-        string dts = dt.ToString();
-        setStringVal("lastInviteDate", dts, true);
+        setStringVal("lastInviteDate", dt.ToString(), true);
     }
 
     public DateTime GetLastInviteDate() {
