@@ -219,8 +219,8 @@ public class StorageManager {
     }
 
     public string GetStoredUid() {
-        string name = getStringVal("storedUid");
-        return string.IsNullOrEmpty(name) ? "0" : name;
+        string uid = getStringVal("storedUid");
+        return string.IsNullOrEmpty(uid) ? "0" : uid;
     }
 
     public void SetTempId(string id) {
