@@ -228,8 +228,8 @@ public class StorageManager {
     }
 
     public string GetTempId() {
-        string name = getStringVal("tempId");
-        return string.IsNullOrEmpty(name) ? string.Empty : name;
+        string id = getStringVal("tempId");
+        return string.IsNullOrEmpty(id) ? string.Empty : id;
     }
 
     public void SetStoredName(string name) {
