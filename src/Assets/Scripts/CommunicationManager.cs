@@ -237,7 +237,7 @@ public class CommunicationManager : MonoBehaviour  {
 			}
 		}catch (Exception ex){
 			string st=ex.StackTrace.ToString();
-			Logger( ex.Message, 1, "error", st);
+			Logger( ex.Message, (int)LogLevel.error, "error", st);
 		}
 	}
 
@@ -249,7 +249,7 @@ public class CommunicationManager : MonoBehaviour  {
 			}
 		}catch (Exception ex){
 			string st=ex.StackTrace.ToString();
-			Logger( ex.Message, 1, "error", st);
+			Logger( ex.Message, (int)LogLevel.error, "error", st);
 		}
 	}
 
@@ -291,7 +291,7 @@ public class CommunicationManager : MonoBehaviour  {
 			}
 		}catch (Exception ex){
 			string st=ex.StackTrace.ToString();
-			Logger( ex.Message, 1, "error", st);
+			Logger( ex.Message, (int)LogLevel.error, "error", st);
 		}
 	}
 
@@ -367,7 +367,7 @@ public class CommunicationManager : MonoBehaviour  {
 
 		}catch (Exception ex){
 			string st=ex.StackTrace.ToString();
-			Logger( ex.Message, 1, "error", st);
+			Logger( ex.Message, (int)LogLevel.error, "error", st);
 		}
 	}
 

@@ -336,7 +336,7 @@ public class StorageManager {
         }
         catch (Exception ex) {
             string stack = ex.StackTrace.ToString();
-            SESSION.communicationManager.Logger(ex.Message, 1, "error", stack, null);
+            SESSION.communicationManager.Logger(ex.Message, (int)LogLevel.error, "error", stack, null);
         }
     }
 
