@@ -74,8 +74,8 @@ public class CommunicationManager : MonoBehaviour  {
 
 	public void SendRoomStat( string appVersion, string cloudRegion, string roomName, ClientProfile[] cps, string kind, string timeLeft, bool isOpen  ){
 		StringBuilder sb = new StringBuilder ();
-		int o = isOpen ? 1 : 0;
-		sb.Append("{\"app\":\"" + appVersion + "\",\"kind\":\"" + kind + "\",\"timeLeft\":"+timeLeft+",\"isOpen\":"+o+",\"reg\":\"" + cloudRegion + "\",\"name\":\"" + roomName + "\",\"c\":[");
+		int openFlag = isOpen ? 1 : 0;
+		sb.Append("{\"app\":\"" + appVersion + "\",\"kind\":\"" + kind + "\",\"timeLeft\":"+timeLeft+",\"isOpen\":"+openFlag+",\"reg\":\"" + cloudRegion + "\",\"name\":\"" + roomName + "\",\"c\":[");
 		for (int i=0;i<cps.Length ;i++){
 			if (i>0){
 				sb.Append(",");
