@@ -243,9 +243,9 @@ public class CommunicationManager : MonoBehaviour  {
 
 	private void setRoomStatPeriod(object jdata){
 		try{
-			Dictionary<string, object> chResult=(Dictionary<string, object>)jdata;
-			if (chResult.ContainsKey ("a")) {
-				SESSION.reportingPeriod = chResult["a"].ToString()=="0" ? App.param.passiveRoomReportPeriod : App.param.activeRoomReportPeriod;
+			Dictionary<string, object> roomStatResult=(Dictionary<string, object>)jdata;
+			if (roomStatResult.ContainsKey ("a")) {
+				SESSION.reportingPeriod = roomStatResult["a"].ToString()=="0" ? App.param.passiveRoomReportPeriod : App.param.activeRoomReportPeriod;
 			}
 		}catch (Exception ex){
 			string st=ex.StackTrace.ToString();
