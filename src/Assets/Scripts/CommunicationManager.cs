@@ -509,8 +509,8 @@ public class CommunicationManager : MonoBehaviour  {
 	}
 
 	private void receiveFriendsDataResponse(object fds){
-		List<object> obj=(List<object>)fds;
-		foreach (Dictionary<string, object> friend in obj) {
+		List<object> friends=(List<object>)fds;
+		foreach (Dictionary<string, object> friend in friends) {
 			string friendId=friend["uid"].ToString();
 			int friendUnlockedLevel=System.Convert.ToInt16(friend["unlockedLevel"]);
 			DateTime friendLastVisit=System.Convert.ToDateTime((string)friend["last_visit"]);
