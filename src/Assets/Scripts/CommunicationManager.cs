@@ -515,7 +515,7 @@ public class CommunicationManager : MonoBehaviour  {
 			int friendUnlockedLevel=System.Convert.ToInt16(friend["unlockedLevel"]);
 			DateTime friendLastVisit=System.Convert.ToDateTime((string)friend["last_visit"]);
 			
-			int index=SESSION.friendsData.FindIndex(fd2 =>(fd2.uid==friendId) );
+			int index=SESSION.friendsData.FindIndex(fd =>(fd.uid==friendId) );
 			if(index>=0){
 				SESSION.friendsData[index].unlockedLevel=friendUnlockedLevel;
 				SESSION.friendsData[index].last_visit=friendLastVisit;
