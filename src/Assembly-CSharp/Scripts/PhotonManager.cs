@@ -83,7 +83,7 @@ public class PhotonManager : Photon.MonoBehaviour {
 		{
 				float myValue = 0f;
 				float totalValue = 0f;
-				int isHostTick = 0;
+				int hostTicks = 0;
 				int hostId = 0;
 				var serverTotal = 0;
 				cps = this.gameObject.GetComponentsInChildren<ClientProfile> ();
@@ -100,9 +100,9 @@ public class PhotonManager : Photon.MonoBehaviour {
 										}
 								}
 
-								if (cp.hok && cp.ticks > isHostTick) {
+								if (cp.hok && cp.ticks > hostTicks) {
 										hostId = cp.clientId;
-										isHostTick = cp.ticks;
+										hostTicks = cp.ticks;
 								}
 
 								World.genPartPers = (totalValue > 0f) ? myValue / totalValue * 100 : 0f;
